@@ -1,0 +1,8 @@
+namespace DordaVel.Revit
+{ /// <summary>
+  /// NSRvt参数定义
+  /// </summary>
+    public class NSRvtFamilyParameter
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace DordaVel.Revit
+{ /// <summary>
+  /// NSRvt标高
+  /// </summary>
+    public class NSRvtLevel
+    {
+    }
+}
