@@ -24,15 +24,15 @@ namespace DordaVel
         /// The nine members run 0 to 8 in reading order, top row first, then middle, then bottom.
         /// Reordering them changes the stored values.
         /// </summary>
-        左上 = 0,
-        中上,
-        右上,
-        左中,
-        正中,
-        右中,
-        左下,
-        中下,
-        右下,
+        左上角 = 0,
+        上中心,
+        右上角,
+        左中心,
+        中心对齐,
+        右中心,
+        左下角,
+        下中心,
+        右下角,
     }
 
     public static class CadExtraData

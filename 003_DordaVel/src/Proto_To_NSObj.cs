@@ -58,9 +58,9 @@ namespace DordaVel
                 case NSEnumTZGeoType.ROOM:
                     return JsonConvert.DeserializeObject<NSTZRoom>(geoMessage.GeoBuf);
                 case NSEnumTZGeoType.DOOR:
-                    return JsonConvert.DeserializeObject<NSTZWindow>(geoMessage.GeoBuf);
-                case NSEnumTZGeoType.WINDOW:
                     return JsonConvert.DeserializeObject<NSTZDoor>(geoMessage.GeoBuf);
+                case NSEnumTZGeoType.WINDOW:
+                    return JsonConvert.DeserializeObject<NSTZWindow>(geoMessage.GeoBuf);
                 default:
                     return null;
             }

@@ -108,7 +108,7 @@ namespace NSSynchronize
 			// create evtanix engine event
 			IPgwRemoteMessageProtocol.EvtanixMessageEventArgs geoMessageArgs =
 
-	new IPgwRemoteMessageProtocol.EvtanixMessageEventArgs(10001, jsonCableMessage, this.compomentGuid, this.EvtanixInstanceGuid);
+	new IPgwRemoteMessageProtocol.EvtanixMessageEventArgs(10001, jsonCableMessage, this.compomentGuid, this.EvtanixInstanceGuid, 0);
 
 			// The request carries the event args serialized as JSON, with the cable message as a
 			// JSON string inside it.

@@ -38,7 +38,7 @@ namespace NSSynchronize
 
 		public void GetAsycnCadObject(NSGeoRequest request,NSGeoMessage message)
 		{
-			UnsafeNativeClientMethods.GetAsyncCommonMessage(ObjectPtr, ref request, message.ObjectPtr);
+			UnsafeNativeClientMethods.GetAsyncCommonMessage(ObjectPtr, request.ObjectPtr, message.ObjectPtr);
 		}
 	}
 }

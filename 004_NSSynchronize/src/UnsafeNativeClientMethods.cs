@@ -49,11 +49,8 @@ namespace NSSynchronize
         [DllImport("NSSynchronizeC.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void DeleteNSAsyncCommonMessageClientService(IntPtr objectPtr);
 
-        /// <summary>
-        /// Passes the managed wrapper by ref, not its native pointer, unlike the other calls.
-        /// </summary>
         [DllImport("NSSynchronizeC.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void GetAsyncCommonMessage(IntPtr objectPtr, ref NSGeoRequest request, IntPtr messagePtr);
+        public static extern void GetAsyncCommonMessage(IntPtr objectPtr, IntPtr request, IntPtr messagePtr);
         #endregion
 
     }
