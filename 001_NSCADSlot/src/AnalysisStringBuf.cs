@@ -779,9 +779,7 @@ namespace NSCADSlot
             {
                 try
                 {
-                    // This block writes the LineType string again, not the LineWeight value. Line
-                    // weight is therefore never applied.
-                    entity.Linetype = SetLinetype;
+                    entity.LineWeight = (LineWeight)Enum.Parse(typeof(LineWeight), SetLineWeight);
                 }
                 catch
                 {
@@ -851,7 +849,7 @@ namespace NSCADSlot
 
             // Only polylines accept a width. For other entities the cast throws and the catch
             // ignores it.
-            string plConstantWidthStr = nSGeometry.GetUserString("PLConstantWidth");
+            string plConstantWidthStr = nSGeometry.GetUserString("PolylineConstantWidth");
             if (plConstantWidthStr != null && plConstantWidthStr != "")
             {
                 try
@@ -888,7 +886,7 @@ namespace NSCADSlot
             {
                 try
                 {
-                    entity.Linetype = SetLinetype;
+                    entity.LineWeight = (LineWeight)Enum.Parse(typeof(LineWeight), SetLineWeight);
                 }
                 catch
                 {

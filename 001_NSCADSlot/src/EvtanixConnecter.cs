@@ -8,6 +8,7 @@ using Autodesk.AutoCAD.ApplicationServices.Core;
 using Transaction = Autodesk.AutoCAD.DatabaseServices.Transaction;
 using Autodesk.AutoCAD.ApplicationServices;
 using CommunityToolkit.Mvvm.Messaging;
+using static NSCADSlot.EvtanixConnecter.SettingWindowHolder;
 
 namespace NSCADSlot
 {
@@ -15,7 +16,8 @@ namespace NSCADSlot
     {
         static ManualResetEvent evenCadCmdWorking = new ManualResetEvent(false);
         static string currentExcuteCommand = "Nothing";
-        static SettingWindow settingWindow=null;
+        // The window is held apart, so that this class loads where WPF can't (Mono).
+        internal static class SettingWindowHolder { internal static SettingWindow settingWindow=null; }
         // newly added for version 2.2.12.18, a singleton object for NSCommonMessageService ，it is to be registered as a singleton to the server
         static NSCommonMessageService _messageService;
         public static NSCommonMessageService MessageService

@@ -284,7 +284,6 @@ namespace NSCADSlot
                         switch (ent)
                         {
                             case DBPoint DBpoint:
-                                DBpoint.TransformBy(blk.BlockTransform);
                                 NSGeo.Geometry.Point tBlockPoint = TransToNSCommonObj(DBpoint);
                                 tBlockPoint.Transform(originTransform);
                                 cadblock.AddToBlock(tBlockPoint);

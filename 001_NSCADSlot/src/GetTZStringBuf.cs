@@ -43,13 +43,13 @@ namespace NSCADSlot
                     // unchanged. Only the polylines among them become room boundary curves.
                     ent.Explode(_Box);
 
-                    List<Curve> nscurves= new List<Curve>();
+                    List<NSGeo.Geometry.Curve> nscurves= new List<NSGeo.Geometry.Curve>();
                     foreach (var item in _Box)
                     {
                         switch (item.GetRXClass().Name)
                         {
                             case "AcDbPolyline":
-                                var plinecurve =  GetStringBuf.TransToNSCommonObj(item as Polyline);
+                                var plinecurve =  GetStringBuf.TransToNSCommonObj(item as Autodesk.AutoCAD.DatabaseServices.Polyline);
                                 plinecurve.Transform(originTransform);
                                 nscurves.Add(plinecurve);
                                 break;
@@ -71,7 +71,7 @@ namespace NSCADSlot
                 case "TDbWall":
                     NSTZWall nstzWall = new NSTZWall();
                     var wallproperties = GetOPMProperties(acObjId);
-                    var _tdbWall = obj as Curve;
+                    var _tdbWall = obj as Autodesk.AutoCAD.DatabaseServices.Curve;
                     LineCurve nscadWallCurve = new LineCurve(GetStringBuf.TransCadPoint(_tdbWall.StartPoint),GetStringBuf.TransCadPoint(_tdbWall.EndPoint));
                     nscadWallCurve.Transform(originTransform);
                     wallproperties.TryGetValue("墙体体积",out object vol);
@@ -157,7 +157,7 @@ namespace NSCADSlot
                 case "TDbCurtainWall":
                     NSTZWall curtainwall = new NSTZWall();
                     var Properties = GetOPMProperties(acObjId);
-                    var _curtainWall = obj as Curve;
+                    var _curtainWall = obj as Autodesk.AutoCAD.DatabaseServices.Curve;
                     LineCurve nscadcurtainWallCurve = new LineCurve(GetStringBuf.TransCadPoint(_curtainWall.StartPoint), GetStringBuf.TransCadPoint(_curtainWall.EndPoint));
                     nscadcurtainWallCurve.Transform(originTransform);
                     Properties.TryGetValue("墙高", out object Height);
