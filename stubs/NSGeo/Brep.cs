@@ -17,18 +17,18 @@ namespace NSGeo.Geometry
 
         public static bool Create(IEnumerable<Curve> curves, out Brep[] breps)
         {
-            breps = Create(curves, out string _, 0.001, false);
+            breps = Create(curves, out string _, 3, false);
             return breps != null;
         }
 
         /// <summary>
         /// One planar brep for each closed loop among the curves that lies inside an even number of
-        /// other loops; the loops directly inside it are its holes. Open curves are joined end to
-        /// end within the tolerance. Null when no loop closes.
+        /// other loops; the loops directly inside it are its holes. Open curves are joined where
+        /// their ends agree to the given decimal places. Null when no loop closes.
         /// </summary>
-        public static Brep[] Create(IEnumerable<Curve> curves, out string message, double tolerance, bool debug)
+        public static Brep[] Create(IEnumerable<Curve> curves, out string message, int decimals, bool debug)
         {
-            List<Loop> loops = JoinLoops(curves.Where(curve => curve != null).ToList(), tolerance);
+            List<Loop> loops = JoinLoops(curves.Where(curve => curve != null).ToList(), 0.5 * Math.Pow(10, -decimals));
             message = loops.Count + " closed loops";
             var breps = new List<Brep>();
             foreach (Loop loop in loops)
@@ -59,7 +59,7 @@ namespace NSGeo.Geometry
             public List<Curve> Curves = new List<Curve>();
             public List<Point3d> Outline = new List<Point3d>();
 
-            private double Area
+            public double Area
             {
                 get
                 {
@@ -108,7 +108,7 @@ namespace NSGeo.Geometry
                     loop.Outline.AddRange(forward ? curve.Points() : curve.Points().Reverse());
                     end = forward ? curve.PointAtEnd : curve.PointAtStart;
                 }
-                if (end.DistanceTo(start) <= tolerance)
+                if (end.DistanceTo(start) <= tolerance && loop.Area > 0)
                     loops.Add(loop);
             }
             return loops;
