@@ -1,7 +1,8 @@
 namespace DordaVel
 {
     /// <summary>
-    /// GeoType codes of the plain CAD geometry that NSObj_To_Proto sends.
+    /// GeoType codes of the plain CAD geometry that NSObj_To_Proto sends and AnalysisStringBuf
+    /// reads; AnalysisStringBuf makes multiline text of MTEXT.
     /// </summary>
     public enum NSEnumCadGeoType
     {
@@ -11,6 +12,7 @@ namespace DordaVel
         ARC_LINE = 3,
         PLINE = 4,
         TEXT = 5,
+        MTEXT = 6,
     }
 
     /// <summary>

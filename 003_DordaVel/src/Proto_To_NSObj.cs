@@ -34,6 +34,7 @@ namespace DordaVel
                     return CommonObject.FromJSON(
                         JsonConvert.DeserializeObject<Dictionary<string, string>>(geoMessage.GeoBuf)) as Curve;
                 case NSEnumCadGeoType.TEXT:
+                case NSEnumCadGeoType.MTEXT:
                     return CommonObject.FromJSON(
                         JsonConvert.DeserializeObject<Dictionary<string, string>>(geoMessage.GeoBuf)) as TextEntity;
                 default:

@@ -438,12 +438,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
             * Matrix3d.Rotation(Rotation, Vector3d.ZAxis, new Point3d(0, 0, 0))
             * Matrix3d.Scaling(ScaleFactors);
 
+        /// <summary>
+        /// Takes the placement the transform gives: position, turn about Z and a scale on each axis.
+        /// </summary>
         public override void TransformBy(Matrix3d transform)
         {
-            Position = Position.TransformBy(transform);
-            Rotation += transform.XAngle;
-            double s = transform.XScale;
-            ScaleFactors = new Scale3d(ScaleFactors.X * s, ScaleFactors.Y * s, ScaleFactors.Z * s);
+            Matrix3d placed = transform * BlockTransform;
+            Position = new Point3d(0, 0, 0).TransformBy(placed);
+            Rotation = placed.XAngle;
+            ScaleFactors = new Scale3d(placed.XScale, new Vector3d(0, 1, 0).TransformBy(placed).Length, new Vector3d(0, 0, 1).TransformBy(placed).Length);
         }
 
         /// <summary>
