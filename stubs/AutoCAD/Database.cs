@@ -37,8 +37,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsNull => Target == null;
 
-        public Database Database => Target?.Database;
-
         public DBObject GetObject(OpenMode mode)
         {
             if (Target == null)
@@ -68,7 +66,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
     }
 
-    public class DBObject : GraphicsInterface.Drawable, IDisposable
+    public class DBObject : GraphicsInterface.Drawable
     {
         private readonly string rxClassName;
 
@@ -85,10 +83,6 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public RXClass GetRXClass() => new RXClass(rxClassName);
 
         public void UpgradeOpen()
-        {
-        }
-
-        public void Dispose()
         {
         }
 
