@@ -116,7 +116,7 @@ namespace Autodesk.AutoCAD.Geometry
             m = (double[])data.Clone();
         }
 
-        private double[] Data => m ?? new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 };
+        private double[] Data => m ?? Identity.m;
 
         public static Matrix3d Identity => new Matrix3d(new double[] { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 });
 
