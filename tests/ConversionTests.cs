@@ -204,7 +204,8 @@ namespace Tests
             text.SetUserString("Attatchment", ((int)CadTextAttachmentType.下中心).ToString());
             var mtextMessage = NSObj_To_Proto.NSText2Proto(text);
             mtextMessage.GeoType = 6;
-            Assert.Equal(AttachmentPoint.BottomMid, ((MText)AnalysisStringBuf.SetCadCommonObj(mtextMessage)).Attachment);
+            var mtext = (MText)AnalysisStringBuf.SetCadCommonObj(mtextMessage);
+            Assert.Equal((AttachmentPoint.BottomMid, 2.0), (mtext.Attachment, mtext.TextHeight));
 
             var hatch = new NSCadHatch { HatchType = "SOLID", Scale = 3 };
             hatch.SetHatchLoopCurve(new List<Geo.Curve> { new Geo.ArcCurve(new Geo.Circle(new Geo.Point3d(0, 0, 0), 1)) });

@@ -69,7 +69,9 @@ namespace Tests
             inner.AddToBlock(new LineCurve(P(0, 0), P(1, 1)));
             var block = new NSCadBlockRef("outer") { Rotation = 0.5 };
             block.SetBlockLocation(new Point3d(7, 8, 0));
-            block.AddToBlock(new LineCurve(P(0, 0), P(3, 0)));
+            var line = new LineCurve(P(0, 0), P(3, 0));
+            line.SetUserString("Layer", "A-WIND");
+            block.AddToBlock(line);
             block.AddToBlock(new Point(P(1, 1)));
             block.AddToBlock(new TextEntity { PlainText = "t" });
             block.AddToBlock(hatch);
@@ -96,7 +98,7 @@ namespace Tests
             stream.Position = 0;
             var copy = (NSCadBlockRef)formatter.Deserialize(stream);
             Assert.Equal(("outer", 3.0, "inner"), (copy.GetBlockName(), ((LineCurve)copy.GetInnerCurves()[0]).Line.To.X, copy.GetNestedBlocks()[0].GetBlockName()));
-            Assert.Equal(0, copy.Rotation);
+            Assert.Equal((0.5, "A-WIND"), (copy.Rotation, copy.GetInnerCurves()[0].GetUserString("Layer")));
         }
 
         [Fact]

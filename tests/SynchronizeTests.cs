@@ -180,13 +180,17 @@ namespace Tests
             string library = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libNSSynchronizeC.so");
             string script = "import ctypes; lib = ctypes.CDLL('" + library + "'); lib.OpenEVTANIXEvent.restype = ctypes.c_void_p; "
                 + "h = lib.OpenEVTANIXEvent(ctypes.c_char_p('" + name + "'.encode('utf-16-le') + b'\\0\\0')); "
-                + "lib.SetEVTANIXEvent(ctypes.c_void_p(h)); exit(0 if h else 1)";
-            var other = Process.Start(new ProcessStartInfo("python3", "-c \"" + script + "\"") { UseShellExecute = false });
-            other.WaitForExit();
-            Assert.Equal(0, other.ExitCode);
+                + "lib.SetEVTANIXEvent(ctypes.c_void_p(h)); lib.CloseEVTANIXEvent(ctypes.c_void_p(h)); exit(0 if h else 1)";
+            for (int opener = 0; opener < 2; opener++)
+            {
+                var other = Process.Start(new ProcessStartInfo("python3", "-c \"" + script + "\"") { UseShellExecute = false });
+                other.WaitForExit();
+                Assert.Equal(0, other.ExitCode);
+                var set = Stopwatch.StartNew();
+                UnsafeEvtanixEventMethods.WaitEVTANIXEvent(handle, 5000);
+                Assert.True(set.ElapsedMilliseconds < 4000);
+            }
             var waited = Stopwatch.StartNew();
-            UnsafeEvtanixEventMethods.WaitEVTANIXEvent(handle, 5000);
-            Assert.True(waited.ElapsedMilliseconds < 4000);
             UnsafeEvtanixEventMethods.WaitEVTANIXEvent(handle, 200);
             Assert.True(waited.ElapsedMilliseconds >= 200);
             UnsafeEvtanixEventMethods.CloseEVTANIXEvent(handle);

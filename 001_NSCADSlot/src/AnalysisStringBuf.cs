@@ -306,7 +306,7 @@ namespace NSCADSlot
                 Autodesk.AutoCAD.DatabaseServices.MText mText = new MText()
                 {
                     Contents = textEntity.PlainText,
-                    Height = textEntity.TextHeight,
+                    TextHeight = textEntity.TextHeight,
                     Location = TransNSPoint3d(textEntity.Plane.Origin),
                     Normal = TransNSVector3d(textEntity.Plane.Normal)
                 };

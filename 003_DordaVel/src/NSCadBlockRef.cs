@@ -188,10 +188,6 @@ namespace DordaVel
         List<TextEntity> InnerTexts;
         [JsonProperty("InnerHatch")]
         List<NSCadHatch> InnerHatches;         //最内层图案都封装在一起
-        /// <summary>
-        /// Rotation is written to JSON but is not added in GetObjectData, so binary serialization
-        /// does not carry it.
-        /// </summary>
         [JsonProperty("Rotation")]
         public double Rotation { get; set; }
 
@@ -210,6 +206,7 @@ namespace DordaVel
             info.AddValue("NestedBlocks", NestedBlocks);
             info.AddValue("InnerHatches", InnerHatches);
             info.AddValue("UserStrings", UserStrings);
+            info.AddValue("Rotation", Rotation);
         }
 
         /// <summary>
@@ -226,6 +223,7 @@ namespace DordaVel
             NestedBlocks = (List<NSCadBlockRef>)info.GetValue("NestedBlocks", typeof(List<NSCadBlockRef>));
             InnerHatches = (List<NSCadHatch>)info.GetValue("InnerHatches", typeof(List<NSCadHatch>));
             UserStrings = (Dictionary<string, string>)info.GetValue("UserStrings", typeof(Dictionary<string, string>));
+            Rotation = info.GetDouble("Rotation");
 
             // Each curve is round-tripped through its own JSON so the list holds freshly built
             // geometry objects. A result that is not a Curve becomes null.

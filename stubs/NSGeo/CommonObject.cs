@@ -101,7 +101,7 @@ namespace NSGeo.Geometry
     [Serializable]
     public abstract class GeometryBase : Runtime.CommonObject
     {
-        private Dictionary<string, string> userStrings = new Dictionary<string, string>();
+        private SortedList<string, string> userStrings = new SortedList<string, string>();
 
         public bool SetUserString(string key, string value)
         {

@@ -407,21 +407,24 @@ EXPORT void DeleteSynchronizePortPairsDic(PortPairs *p) {
 }
 
 // ---- named events ----
-struct NamedEvent { sem_t *sem; std::string name; };
+struct NamedEvent { sem_t *sem; std::string name; bool created; };
 
 static std::string EventName(const char16_t *guid) {
     std::string name = "/EVTANIX_";
     for (const char16_t *c = guid; c && *c; c++) name.push_back(*c < 128 ? (char)*c : '_');
     return name;
 }
-static void *OpenEvent(const char16_t *guid, int flags) {
+// Creating a name that is already there opens the existing event, as a Windows named event does.
+static void *OpenEvent(const char16_t *guid, bool create) {
     std::string name = EventName(guid);
-    sem_t *sem = sem_open(name.c_str(), flags, 0666, 0);
+    sem_t *sem = create ? sem_open(name.c_str(), O_CREAT | O_EXCL, 0666, 0) : SEM_FAILED;
+    bool created = sem != SEM_FAILED;
+    if (!created) sem = sem_open(name.c_str(), 0);
     if (sem == SEM_FAILED) return nullptr;
-    return new NamedEvent{sem, name};
+    return new NamedEvent{sem, name, created};
 }
-EXPORT void *CreateEVTANIXEvent(const char16_t *guid) { return OpenEvent(guid, O_CREAT); }
-EXPORT void *OpenEVTANIXEvent(const char16_t *guid) { return OpenEvent(guid, 0); }
+EXPORT void *CreateEVTANIXEvent(const char16_t *guid) { return OpenEvent(guid, true); }
+EXPORT void *OpenEVTANIXEvent(const char16_t *guid) { return OpenEvent(guid, false); }
 EXPORT void SetEVTANIXEvent(NamedEvent *e) { if (e) sem_post(e->sem); }
 
 // Waits until the event is set or the milliseconds pass; UINT64_MAX waits with no limit.
@@ -439,10 +442,10 @@ EXPORT void WaitEVTANIXEvent(NamedEvent *e, uint64_t milliseconds) {
     while (sem_timedwait(e->sem, &until) != 0 && errno == EINTR) { }
 }
 
-// Closing also removes the name; handles still open elsewhere keep working.
+// Only the handle that created the name removes it; handles still open elsewhere keep working.
 EXPORT void CloseEVTANIXEvent(NamedEvent *e) {
     if (!e) return;
     sem_close(e->sem);
-    sem_unlink(e->name.c_str());
+    if (e->created) sem_unlink(e->name.c_str());
     delete e;
 }
