@@ -85,11 +85,17 @@ namespace Tests
             var inner = new HatchLoop(HatchLoopTypes.Default);
             inner.Curves.Add(new CircularArc2d(new Point2d(5, 5), 1));
             hatch.AppendLoop(inner);
+            var clockwise = new HatchLoop(HatchLoopTypes.Default);
+            clockwise.Curves.Add(new CircularArc2d(new Point2d(20, 0), 1, 0, Math.PI / 2, new Vector2d(1, 0), true));
+            hatch.AppendLoop(clockwise);
 
             var message = GetStringBuf.GetCadObjBuf(hatch, Shift);
             var back = Proto_To_NSObj.GetCadHatch(message);
-            Assert.Equal((11, "ANSI31", 2), (message.GeoType, back.HatchType, back.GetHatchLoopCurves().Count));
+            Assert.Equal((11, "ANSI31", 3), (message.GeoType, back.HatchType, back.GetHatchLoopCurves().Count));
             Assert.True(back.GetHatchLoopCurves()[1].IsCircle());
+            var arc = new Geo.Arc();
+            back.GetHatchLoopCurves()[2].TryGetArc(ref arc, 0.001);
+            Assert.Equal((Math.Round(30 + Math.Sqrt(0.5), 9), Math.Round(-Math.Sqrt(0.5), 9)), (Math.Round(arc.MidPoint.X, 9), Math.Round(arc.MidPoint.Y, 9)));
             Assert.Single(back.Breps);
             Assert.Single(back.Breps[0].InnerLoops);
         }
@@ -188,6 +194,9 @@ namespace Tests
             Assert.Equal(2, ((Circle)AnalysisStringBuf.SetCadCommonObj(NSObj_To_Proto.NSCurve2Proto(new Geo.ArcCurve(new Geo.Circle(new Geo.Point3d(0, 0, 0), 2))))).Radius);
             var arc = (Arc)AnalysisStringBuf.SetCadCommonObj(NSObj_To_Proto.NSCurve2Proto(new Geo.ArcCurve(new Geo.Arc(new Geo.Point3d(0, 0, 0), 1, 1) { StartAngle = 0.5 })));
             Assert.Equal((0.5, 1.5), (arc.StartAngle, arc.EndAngle));
+            var tilted = new Geo.Arc(new Geo.Point3d(1, 2, 3), 2, 1) { Plane = new Geo.Plane(new Geo.Point3d(1, 2, 3), new Geo.Vector3d(0, 0, 1), new Geo.Vector3d(0, 1, 0)), StartAngle = 0.5 };
+            var tiltedArc = (Arc)AnalysisStringBuf.SetCadCommonObj(NSObj_To_Proto.NSCurve2Proto(new Geo.ArcCurve(tilted)));
+            Assert.Equal((0.0, 0.0), (Math.Round(tiltedArc.StartPoint.DistanceTo(AnalysisStringBuf.TransNSPoint3d(tilted.StartPoint)), 9), Math.Round(tiltedArc.EndPoint.DistanceTo(AnalysisStringBuf.TransNSPoint3d(tilted.EndPoint)), 9)));
 
             var straight = (Polyline)AnalysisStringBuf.SetCadCommonObj(Styled(NSObj_To_Proto.NSCurve2Proto(new Geo.PolylineCurve(new[] { new Geo.Point3d(0, 0, 0), new Geo.Point3d(1, 0, 0), new Geo.Point3d(1, 1, 0) })), "0"));
             Assert.Equal((3, 0.25), (straight.NumberOfVertices, straight.ConstantWidth));
@@ -211,6 +220,9 @@ namespace Tests
             hatch.SetHatchLoopCurve(new List<Geo.Curve> { new Geo.ArcCurve(new Geo.Circle(new Geo.Point3d(0, 0, 0), 1)) });
             var cadHatch = (Hatch)AnalysisStringBuf.SetCadCommonObj(NSObj_To_Proto.NSCadHatch2Proto(hatch));
             Assert.Equal(("SOLID", 3.0, 1), (cadHatch.PatternName, cadHatch.PatternScale, cadHatch.NumberOfLoops));
+            hatch.SetHatchLoopCurve(new List<Geo.Curve> { new Geo.ArcCurve(new Geo.Arc(new Geo.Point3d(0, 0, 0), 1, 1) { StartAngle = 0.5 }) });
+            var edge = (CircularArc2d)((Hatch)AnalysisStringBuf.SetCadCommonObj(NSObj_To_Proto.NSCadHatch2Proto(hatch))).GetLoopAt(0).Curves[0];
+            Assert.Equal((Math.Round(Math.Cos(0.5), 9), Math.Round(Math.Sin(1.5), 9)), (Math.Round(edge.StartPoint.X, 9), Math.Round(edge.EndPoint.Y, 9)));
             Assert.Null(AnalysisStringBuf.SetCadCommonObj(new NSGeoMessage { GeoType = 1000, GeoBuf = "{}" }));
         }
 
@@ -232,6 +244,12 @@ namespace Tests
             Assert.Null(AnalysisStringBuf.SetCadCommonObj(NSObj_To_Proto.NSBlock2Proto(block)));
             var placed = (BlockReference)space.Cast<ObjectId>().Skip(before).Single().GetObject(OpenMode.ForRead);
             Assert.Equal((reference.BlockTableRecord, 9.0), (placed.BlockTableRecord, placed.Position.X));
+
+            var outer = new NSCadBlockRef("外框");
+            outer.AddNestedBlock(block);
+            before = space.Cast<ObjectId>().Count();
+            var outerDefinition = (BlockTableRecord)((BlockReference)AnalysisStringBuf.SetCadCommonObj(NSObj_To_Proto.NSBlock2Proto(outer))).BlockTableRecord.GetObject(OpenMode.ForRead);
+            Assert.Equal((before, reference.BlockTableRecord), (space.Cast<ObjectId>().Count(), ((BlockReference)outerDefinition.Cast<ObjectId>().Single().GetObject(OpenMode.ForRead)).BlockTableRecord));
 
             Assert.Null(AnalysisStringBuf.SetCadCommonObj(NSObj_To_Proto.NSBlock2Proto(new NSCadBlockRef("a|b"))));
         }

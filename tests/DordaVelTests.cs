@@ -116,6 +116,8 @@ namespace Tests
             Assert.Equal(("SOLID", 2.0, 9), (back.HatchType, back.Scale, back.GetHatchLoopCurves().Count));
             Assert.Equal(110, ((LineCurve)back.GetHatchLoopCurves()[0]).Line.To.X);
             Assert.Equal(4, back.Breps[0].InnerLoops[0].Count);
+            back.SetHatchLoopCurve(back.GetHatchLoopCurves());
+            Assert.Equal((9, 2), (back.GetHatchLoopCurves().Count, back.Breps.Length));
 
             hatch.SetHatchLoopCurve(new List<Curve> { new LineCurve(P(0, 0), P(1, 0)) });
             Assert.Null(hatch.Breps);

@@ -91,12 +91,12 @@ namespace Tests
             Assert.Equal((10086, "AutoCAD 2024", "Drawing1.dwg"), (health.GeoType, health.TextContent, health.Layer));
 
             bool ran = false;
-            Document.Commands["REMOTEPROBE"] = new System.Collections.Generic.KeyValuePair<string, Action>("REMOTEPROBE", () => ran = true);
-            var call = Task.Run(() => NSCommonMessageClient.CreateClientIfNotExist(50051).GetCadObject(new NSGeoRequest { RequestValue = "remoteprobe" }, new NSGeoMessage()));
+            Document.Commands["RemoteProbeLocal"] = new System.Collections.Generic.KeyValuePair<string, Action>("REMOTEPROBE", () => ran = true);
+            var call = Task.Run(() => NSCommonMessageClient.CreateClientIfNotExist(50051).GetCadObject(new NSGeoRequest { RequestValue = "remoteprobelocal" }, new NSGeoMessage()));
             Assert.False(call.Wait(300));
-            while (!call.IsCompleted)
+            for (int i = 0; i < 50 && !call.IsCompleted; i++)
                 Host.Doc.RunNextCommand(100);
-            Assert.True(ran);
+            Assert.True(ran && call.IsCompleted);
 
             Assert.Contains("Gama连接已关闭", Host.Type("ShutDownEVTANIX\n"));
             Assert.False(Host.CadAnswers(50051));
@@ -117,13 +117,17 @@ namespace Tests
         {
             Assert.NotNull(Host.Doc);
             var model = new SettingWindowViewModel();
+            var changed = new System.Collections.Generic.List<string>();
+            model.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
             Assert.Equal("未启动", model.TextID);
             model.StartButtonClickedCommand.Execute(null);
-            Assert.Equal("1#", model.TextID);
+            Assert.Equal(("1#", System.Drawing.Brushes.Green), (model.TextID, model.ButtonColor));
             Host.WaitFor(() => Host.CadAnswers(50051));
             Assert.Equal("1#", new SettingWindowViewModel().TextID);
+            changed.Clear();
             model.EndButtonClickedCommand.Execute(null);
-            Assert.Equal("未启动", model.TextID);
+            Assert.Equal(("未启动", System.Drawing.Brushes.Red), (model.TextID, model.ButtonColor));
+            Assert.Contains("ButtonColor", changed);
             Assert.Null(EvtanixConnecter.MessageService);
             Assert.False(Host.CadAnswers(50051));
         }

@@ -123,9 +123,11 @@ namespace NSCADSlot
                 NSGeo.Geometry.Arc arc = default;
                 arcCurve.TryGetArc(ref arc, 0.001);
                 Point3d center = TransNSPoint3d(arc.Center);
-                // The AutoCAD Arc constructor used here takes no normal, so the arc is placed in
-                // the world XY plane whatever plane the source arc lies in.
-                Entity cadArc = new Arc(center, arc.Radius, arc.StartAngle, arc.EndAngle);
+                // The arc keeps its plane's normal. Its angles, given from its plane's X axis, are
+                // taken from the X axis that AutoCAD gives a plane with that normal.
+                Vector3d normal = TransNSVector3d(arc.Plane.Normal);
+                double startAngle = Vector3d.XAxis.TransformBy(Matrix3d.PlaneToWorld(normal)).GetAngleTo(TransNSPoint3d(arc.StartPoint) - center, normal);
+                Entity cadArc = new Arc(center, normal, arc.Radius, startAngle, startAngle + arc.EndAngle - arc.StartAngle);
                 SetCadExtraData(arcCurve, ref cadArc);
                 return cadArc;
             }
@@ -156,8 +158,7 @@ namespace NSCADSlot
                     NSGeo.Geometry.Point3d midPnt = arcSeg.MidPoint;
                     double bulge = GetPolylineBulge(startPnt, endPnt, midPnt);
                     // Each span writes its start vertex at index i, so vertex i carries the bulge
-                    // of span i. Spans that are neither arcs nor linear add no vertex, which would
-                    // leave a gap at index i and cause a later AddVertexAt(i) call to fail.
+                    // of span i. Spans that are not arcs are written as straight ones.
                     polyline.AddVertexAt(
                         i,
                         new Autodesk.AutoCAD.Geometry.Point2d(startPnt.X, startPnt.Y),
@@ -179,7 +180,7 @@ namespace NSCADSlot
                             0);
                     }
                 }
-                else if (segCurve.IsLinear())
+                else
                 {
                     polyline.AddVertexAt(i, new Autodesk.AutoCAD.Geometry.Point2d(segCurve.PointAtStart.X, segCurve.PointAtStart.Y), 0, 0, 0);
                     if (i == polyCurve.SpanCount - 1) // 如果是最后一段，添加最后一个顶点
@@ -447,7 +448,7 @@ namespace NSCADSlot
 
             foreach (var curve in loopCurves)
             {
-                Entity transLoopCurve = TransToCadObj(curve);
+                using Entity transLoopCurve = TransToCadObj(curve);
                 if (transLoopCurve == null) { continue; }
 
                 switch (transLoopCurve)
@@ -465,9 +466,10 @@ namespace NSCADSlot
                         var startPoint = cadArc.StartPoint;
                         var centerPoint = cadArc.Center;
                         var vect = new Autodesk.AutoCAD.Geometry.Vector2d(startPoint.X - centerPoint.X, startPoint.Y - centerPoint.Y);
-                        // The arc is rebuilt from its centre, radius and start/end angles, with a
-                        // reference vector that points from the centre toward the start point.
-                        var arc2d = new Autodesk.AutoCAD.Geometry.CircularArc2d(new Autodesk.AutoCAD.Geometry.Point2d(cadArc.Center.X, cadArc.Center.Y), cadArc.Radius, cadArc.StartAngle, cadArc.EndAngle, vect, true);
+                        // The arc is rebuilt from its centre, radius and sweep, with a reference
+                        // vector that points from the centre toward the start point; it turns
+                        // clockwise seen from above when its normal points down.
+                        var arc2d = new Autodesk.AutoCAD.Geometry.CircularArc2d(new Autodesk.AutoCAD.Geometry.Point2d(cadArc.Center.X, cadArc.Center.Y), cadArc.Radius, 0, cadArc.TotalAngle, vect, cadArc.Normal.Z < 0);
                         cadHatchloop.Curves.Clear();
                         cadHatchloop.Curves.Add(arc2d);
                         cadFill.AppendLoop(cadHatchloop);
@@ -543,7 +545,7 @@ namespace NSCADSlot
         /// </summary>
         /// <param name="nSBlockRef"></param>
         /// <returns></returns>
-        private static Entity TransToCadObj(DordaVel.NSCadBlockRef nSBlockRef)
+        private static Entity TransToCadObj(DordaVel.NSCadBlockRef nSBlockRef, BlockTableRecord owner = null)
         {
             Point3d point3d = TransNSPoint3d(nSBlockRef.GetBlockPosition());
 
@@ -569,12 +571,13 @@ namespace NSCADSlot
                         // An existing definition is reused as it stands; the incoming inner
                         // geometry is ignored.
                         BlockReference br = new BlockReference(TransNSPoint3d(nSBlockRef.GetBlockPosition()), bt[blockName]);//插入已有定义,定义反映到本地
-                        BlockTableRecord currSpace = tran.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
+                        BlockTableRecord currSpace = owner ?? tran.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                         br.Rotation = nSBlockRef.Rotation;
                         Entity transEntitySameBlock = br;
                         SetCadExtraData<DordaVel.NSCadBlockRef>(nSBlockRef, ref transEntitySameBlock);
                         currSpace.AppendEntity(br);  //将新创建的图元添加到块表记录中
                         tran.AddNewlyCreatedDBObject(br, true);  //将新块添加到事务管理器中
+                        newBlockTr.Dispose();
                         tran.Commit();
                         // Null here means "already placed". Callers must not treat it as a failure
                         // or add anything again.
@@ -592,6 +595,7 @@ namespace NSCADSlot
 
                 if (blockName == "")
                 {
+                    newBlockTr.Dispose();
                     tran.Commit();
                     return null;
                 }
@@ -649,9 +653,8 @@ namespace NSCADSlot
                     {
                         // Nested blocks recurse, each opening its own transaction on the same
                         // database while this one is still open. An existing nested name yields
-                        // null here, but that reference has already been added to model space
-                        // rather than into this block.
-                        Entity enLine4 = TransToCadObj(inNSBlockRef);
+                        // null here, as that reference has already been added into this block.
+                        Entity enLine4 = TransToCadObj(inNSBlockRef, newBlockTr);
                         if (enLine4 != null)
                         {
                             newBlockTr.AppendEntity(enLine4);  //在块定义内添加对象

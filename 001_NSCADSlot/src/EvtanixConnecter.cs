@@ -48,6 +48,8 @@ namespace NSCADSlot
             }
             else
             {
+                // A failure on the server thread is told on this, the main thread.
+                SynchronizationContext mainThread = SynchronizationContext.Current;
                 Thread thread = new Thread(() =>
                 {
                     try
@@ -61,8 +63,9 @@ namespace NSCADSlot
                     }
                     catch (System.Exception ex)
                     {
-                        Editor ed = CADBasic.GetEditor();
-                        ed.WriteMessage($"\nCAD连接未启动成功,An exception occurred: {ex.Message}");
+                        MessageService = null;
+                        evtanixStarted = false;
+                        mainThread.Post(_ => CADBasic.GetEditor().WriteMessage($"\nCAD连接未启动成功,An exception occurred: {ex.Message}"), null);
                     }
                 });
                 thread.Start();
@@ -120,6 +123,8 @@ namespace NSCADSlot
 
 
             //侦听结束命令
+            // The first command to start is the one sent; it ends under its global name.
+            _editor.Document.CommandWillStart += Document_CommandWillStart;
             _editor.Document.CommandEnded += Document_CommandEnded;
             _editor.Document.CommandCancelled += Document_CommandEnded;
             _editor.Document.CommandFailed += Document_CommandEnded;
@@ -138,11 +143,20 @@ namespace NSCADSlot
             }
         }
 
+        private static void Document_CommandWillStart(object sender, CommandEventArgs e)
+        {
+            ((Document)sender).CommandWillStart -= Document_CommandWillStart;
+            currentExcuteCommand = e.GlobalCommandName;
+        }
+
         private static void Document_CommandEnded(object sender, CommandEventArgs e)
         {
 
             if (e.GlobalCommandName.Equals(currentExcuteCommand, StringComparison.OrdinalIgnoreCase))
             {
+                ((Document)sender).CommandEnded -= Document_CommandEnded;
+                ((Document)sender).CommandCancelled -= Document_CommandEnded;
+                ((Document)sender).CommandFailed -= Document_CommandEnded;
                 evenCadCmdWorking.Set();
                 currentExcuteCommand = "Nothing";
             }

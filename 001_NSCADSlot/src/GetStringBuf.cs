@@ -196,7 +196,9 @@ namespace NSCADSlot
                                 }
                                 else
                                 {
-                                    var ap = new Arc(new Autodesk.AutoCAD.Geometry.Point3d(arc.Center.X, arc.Center.Y, 0), arc.Radius, arc.StartAngle, arc.EndAngle);
+                                    // An Arc turns counter-clockwise, so a clockwise edge is taken from its end.
+                                    Autodesk.AutoCAD.Geometry.Point2d from = arc.IsClockWise ? arc.EndPoint : arc.StartPoint, to = arc.IsClockWise ? arc.StartPoint : arc.EndPoint;
+                                    var ap = new Arc(new Autodesk.AutoCAD.Geometry.Point3d(arc.Center.X, arc.Center.Y, 0), arc.Radius, (from - arc.Center).Angle, (to - arc.Center).Angle);
                                     boundarys.Add(TransToNSCommonObj(ap));
                                 }
                             }
@@ -271,7 +273,7 @@ namespace NSCADSlot
                     cadblock.AddToBlock(attr_);
                 }
                 // Locks the document while nested contents are cloned into the database.
-                doc.LockDocument();
+                using (doc.LockDocument())
                 //1--获取图块内图元
                 //参考： https://adndevblog.typepad.com/autocad/2013/10/get-list-of-entities-within-a-block-definition.html
                 foreach (Entity ent in GetEntitiesWithinBlock(blk))

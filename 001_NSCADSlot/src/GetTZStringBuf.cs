@@ -40,11 +40,14 @@ namespace NSCADSlot
                     var ent = obj as Entity;
                     DBObjectCollection _Box = new DBObjectCollection();
                     // Explode puts new in-memory objects into _Box and leaves the database
-                    // unchanged. Only the polylines among them become room boundary curves.
+                    // unchanged. Only the polylines among them become room boundary curves; all
+                    // are disposed once read.
                     ent.Explode(_Box);
 
                     List<NSGeo.Geometry.Curve> nscurves= new List<NSGeo.Geometry.Curve>();
+                    using (_Box)
                     foreach (var item in _Box)
+                    using (item)
                     {
                         switch (item.GetRXClass().Name)
                         {
@@ -189,9 +192,12 @@ namespace NSCADSlot
                 case "TDbText":
                     var tzText = obj as Entity;
                     DBObjectCollection textBox = new DBObjectCollection();
-                    // Only the first AcDbText found in the exploded pieces is sent.
+                    // Only the first AcDbText found in the exploded pieces is sent; the pieces are
+                    // disposed.
                     tzText.Explode(textBox);
+                    using (textBox)
                     foreach (var item in textBox)
+                    using (item)
                     {
                         switch (item.GetRXClass().Name)
                         {

@@ -32,7 +32,7 @@ namespace NSCADSlot
             {
                 RibbonButton item = (RibbonButton)parameter;
                 Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-                if (item.CommandParameter != null)
+                if (doc != null && item.CommandParameter != null)
                 {
                     // The trailing space in each parameter ends the command input, the same as
                     // pressing Enter. Echo is off, so the command text is not shown.
@@ -132,7 +132,8 @@ namespace NSCADSlot
             Autodesk.AutoCAD.Interop.AcadApplication ap = (Autodesk.AutoCAD.Interop.AcadApplication)Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
             AcadToolbar oTBar = null; //编程创建工具栏，这里首先定义一个工具栏。
             String sMenuGroup = "ACAD";//定义菜单组的名称。
-            // The toolbar is added to the ACAD menu group under the name 001.
+            // The toolbar is added to the ACAD menu group under the name 001, once.
+            foreach (AcadToolbar toolbar in ap.MenuGroups.Item(sMenuGroup).Toolbars) if (toolbar.Name == "001") return;
             oTBar = ap.MenuGroups.Item(sMenuGroup).Toolbars.Add("001");
 
             string baseDir = System.IO.Path.GetDirectoryName(GetType().Assembly.Location);
@@ -192,6 +193,7 @@ namespace NSCADSlot
                     }
                 }
 
+                foreach (AcadPopupMenu menu in ap.MenuGroups.Item(count - 1).Menus) if (menu.Name == "EVTANIX") return;
                 AcadPopupMenu env_popup = ap.MenuGroups.Item(count - 1).Menus.Add("EVTANIX");
 
                 int env = ap.MenuBar.Count;

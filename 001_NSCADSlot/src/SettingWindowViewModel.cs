@@ -32,14 +32,14 @@ namespace NSCADSlot
             ButtonColor = Brushes.Blue;
             EvtanixConnecter.EVTANIX();
             TextID = (EvtanixConnecter.portId - 50050).ToString() + "#";
-            buttonColor = Brushes.Red;
+            ButtonColor = Brushes.Green;
         }
         [RelayCommand]
         private void EndButtonClicked()
         {
             EvtanixConnecter.ShutDownEVTANIX();
             TextID = "未启动";
-            buttonColor = Brushes.Green;
+            ButtonColor = Brushes.Red;
         }
     }
 }

@@ -4,6 +4,7 @@ using NSGeo.Geometry;
 using NSGeo.Runtime;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 
 namespace DordaVel
@@ -245,10 +246,10 @@ namespace DordaVel
             // After the JSON load, curves are rebuilt through the geometry JSON so they are proper
             // geometry instances.
             var block = JsonConvert.DeserializeObject<NSCadBlockRef>(geoBuf);
-            var nestedBlocks = block.NestedBlocks;
+            var nestedBlocks = block.NestedBlocks?.ToList();
 
-            // Only one level of nested blocks is rebuilt. Blocks nested two or more deep keep
-            // their curves exactly as the JSON loader produced them.
+            // Nested blocks are rebuilt at every depth: each one's own nested blocks are queued
+            // behind the list's end.
             if (nestedBlocks != null)
             {
                 for (int i = 0; i < nestedBlocks.Count; i++)
@@ -256,6 +257,7 @@ namespace DordaVel
                     var nestedBlock = nestedBlocks[i];
                     DeseriliazeInnerCurves(ref nestedBlock);
                     nestedBlocks[i] = nestedBlock;
+                    if (nestedBlock.NestedBlocks != null) nestedBlocks.AddRange(nestedBlock.NestedBlocks);
                 }
             }
 

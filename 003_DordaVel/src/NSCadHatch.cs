@@ -38,7 +38,6 @@ namespace DordaVel
         /// </summary>
         public void SetHatchLoopCurve(List<Curve> curves)
         {
-            HatchEdge.Clear();
             HatchEdge = curves;
             CreateHatchBrep();
         }

@@ -120,12 +120,18 @@ namespace NSSynchronize
 			// is not missed.
 			IntPtr waitEvent = NSSynchronize.UnsafeNativeMethods.UnsafeEvtanixEventMethods.
 				CreateEVTANIXEvent(sendEventMessage.ToString());
-			client.GetCadObject(geoRequest, returnGeoMessage);
+			try
+			{
+				client.GetCadObject(geoRequest, returnGeoMessage);
 
-			// UInt64.MaxValue is passed as the wait time, so this blocks until the event is set;
-			// per the summary, closing the engine releases it.
-			NSSynchronize.UnsafeNativeMethods.UnsafeEvtanixEventMethods.WaitEVTANIXEvent(waitEvent, UInt64.MaxValue);
-			NSSynchronize.UnsafeNativeMethods.UnsafeEvtanixEventMethods.CloseEVTANIXEvent(waitEvent);
+				// UInt64.MaxValue is passed as the wait time, so this blocks until the event is set;
+				// per the summary, closing the engine releases it.
+				NSSynchronize.UnsafeNativeMethods.UnsafeEvtanixEventMethods.WaitEVTANIXEvent(waitEvent, UInt64.MaxValue);
+			}
+			finally
+			{
+				NSSynchronize.UnsafeNativeMethods.UnsafeEvtanixEventMethods.CloseEVTANIXEvent(waitEvent);
+			}
 		}
 		#endregion
 

@@ -22,6 +22,8 @@ namespace NSSynchronize
         /// </summary>
         internal NSGeoMessage(IntPtr objectPtr, bool managedByCS = true) : base()
         {
+            // The base constructor made a native message of its own; it is freed before the wrap.
+            DeleteService(this.m_ObjectPtr);
             this.m_ObjectPtr = objectPtr;
 
             this.m_ManagedByCs = managedByCS;

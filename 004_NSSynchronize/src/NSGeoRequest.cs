@@ -19,6 +19,8 @@ namespace NSSynchronize
         /// </summary>
         internal NSGeoRequest(IntPtr objectPtr, bool managedByCS = true) : base()
         {
+            // The base constructor made a native request of its own; it is freed before the wrap.
+            DeleteService(this.m_ObjectPtr);
             this.m_ObjectPtr = objectPtr;
 
             this.m_ManagedByCs = managedByCS;

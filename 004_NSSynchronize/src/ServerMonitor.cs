@@ -27,21 +27,27 @@ namespace NSSynchronize
             IntPtr[] ptrPortInfoArr = new IntPtr[2];
 
             IntPtr structPtr = UnsafeNativeMonitorMethods.FindSynchronizeAllOccupiedPorts();
-            Marshal.Copy(structPtr, ptrPortInfoArr, 0, 2);
-            int m_iSize = (Int32)Marshal.PtrToStructure(ptrPortInfoArr[0], typeof(Int32));
-
-            for (int i = 0; i < m_iSize; i++)
+            try
             {
-                IntPtr ptrCurrent = (IntPtr)(ptrPortInfoArr[1] + i * Marshal.SizeOf(typeof(PortPair)));
-                PortPair portPair = (PortPair)Marshal.PtrToStructure(ptrCurrent, typeof(PortPair));
+                Marshal.Copy(structPtr, ptrPortInfoArr, 0, 2);
+                int m_iSize = (Int32)Marshal.PtrToStructure(ptrPortInfoArr[0], typeof(Int32));
+
+                for (int i = 0; i < m_iSize; i++)
+                {
+                    IntPtr ptrCurrent = (IntPtr)(ptrPortInfoArr[1] + i * Marshal.SizeOf(typeof(PortPair)));
+                    PortPair portPair = (PortPair)Marshal.PtrToStructure(ptrCurrent, typeof(PortPair));
 
 
-                // Add throws if native code reports one port twice.
-                portsDic.Add(portPair.PortId, portPair.Value);
+                    // Add throws if native code reports one port twice.
+                    portsDic.Add(portPair.PortId, portPair.Value);
+                }
             }
-
-            // The native block is freed only after the strings are copied into managed memory.
-            UnsafeNativeMonitorMethods.DeleteSynchronizePortPairsDic(structPtr);
+            finally
+            {
+                // The native block is freed only after the strings are copied into managed memory,
+                // and also when reading it throws.
+                UnsafeNativeMonitorMethods.DeleteSynchronizePortPairsDic(structPtr);
+            }
 
             if (portsDic.Count == 0)
                 return 0;

@@ -108,6 +108,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
         public Editor Editor { get; }
         public string CommandInProgress { get; private set; } = "";
 
+        public event CommandEventHandler CommandWillStart;
         public event CommandEventHandler CommandEnded;
         public event CommandEventHandler CommandCancelled;
         public event CommandEventHandler CommandFailed;
@@ -136,6 +137,7 @@ namespace Autodesk.AutoCAD.ApplicationServices
                 Editor.WriteMessage($"\nUnknown command \"{name.ToUpperInvariant()}\".  Press F1 for help.\n");
                 return true;
             }
+            CommandWillStart?.Invoke(this, new CommandEventArgs(command.Key));
             CommandInProgress = command.Key;
             try
             {

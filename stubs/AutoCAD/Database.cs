@@ -9,10 +9,14 @@ using Autodesk.AutoCAD.Runtime;
 namespace Autodesk.AutoCAD.GraphicsInterface
 {
     /// <summary>
-    /// What every database object is drawn through.
+    /// What every database object is drawn through. Disposing frees nothing here: the objects are
+    /// all managed.
     /// </summary>
-    public abstract class Drawable
+    public abstract class Drawable : IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 }
 
@@ -62,8 +66,11 @@ namespace Autodesk.AutoCAD.DatabaseServices
         }
     }
 
-    public class DBObjectCollection : System.Collections.ObjectModel.Collection<DBObject>
+    public class DBObjectCollection : System.Collections.ObjectModel.Collection<DBObject>, IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 
     public class DBObject : GraphicsInterface.Drawable

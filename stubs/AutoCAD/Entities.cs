@@ -152,10 +152,16 @@ namespace Autodesk.AutoCAD.DatabaseServices
     }
 
     /// <summary>
-    /// Angles are counter-clockwise from X in the XY plane.
+    /// Angles are counter-clockwise about the normal from the X axis of the plane that
+    /// Matrix3d.PlaneToWorld gives for it: in the XY plane, from X.
     /// </summary>
     public class Arc : Curve
     {
+        public Arc(Point3d center, Vector3d normal, double radius, double startAngle, double endAngle) : this(center, radius, startAngle, endAngle)
+        {
+            Normal = normal;
+        }
+
         public Arc(Point3d center, double radius, double startAngle, double endAngle) : base("AcDbArc")
         {
             Center = center;
@@ -168,7 +174,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public double Radius { get; set; }
         public double StartAngle { get; set; }
         public double EndAngle { get; set; }
-        public Vector3d Normal => Vector3d.ZAxis;
+        public Vector3d Normal { get; } = Vector3d.ZAxis;
 
         public double TotalAngle
         {
@@ -182,7 +188,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
         public override Point3d StartPoint => PointAt(StartAngle);
         public override Point3d EndPoint => PointAt(EndAngle);
 
-        private Point3d PointAt(double angle) => new Point3d(Center.X + Radius * Math.Cos(angle), Center.Y + Radius * Math.Sin(angle), Center.Z);
+        private Point3d PointAt(double angle) =>
+            new Point3d(Radius * Math.Cos(angle), Radius * Math.Sin(angle), 0).TransformBy(Matrix3d.Displacement(Center - new Point3d(0, 0, 0)) * Matrix3d.PlaneToWorld(Normal));
 
         public override void TransformBy(Matrix3d transform)
         {

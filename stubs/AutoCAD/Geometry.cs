@@ -21,6 +21,8 @@ namespace Autodesk.AutoCAD.Geometry
             Point3d p = new Point3d(X, Y, 0).TransformBy(m);
             return new Point2d(p.X, p.Y);
         }
+
+        public static Vector2d operator -(Point2d a, Point2d b) => new Vector2d(a.X - b.X, a.Y - b.Y);
     }
 
     public struct Vector2d
@@ -33,6 +35,11 @@ namespace Autodesk.AutoCAD.Geometry
 
         public double X { get; }
         public double Y { get; }
+
+        /// <summary>
+        /// The angle from the X axis, counter-clockwise, from 0 up to 2π.
+        /// </summary>
+        public double Angle => (Math.Atan2(Y, X) + 2 * Math.PI) % (2 * Math.PI);
     }
 
     public struct Point3d
@@ -49,6 +56,8 @@ namespace Autodesk.AutoCAD.Geometry
         public double Z { get; }
 
         public Point3d TransformBy(Matrix3d m) => m.Apply(X, Y, Z, 1);
+
+        public static Vector3d operator -(Point3d a, Point3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
         public double DistanceTo(Point3d other) => Math.Sqrt((X - other.X) * (X - other.X) + (Y - other.Y) * (Y - other.Y) + (Z - other.Z) * (Z - other.Z));
     }
@@ -70,6 +79,19 @@ namespace Autodesk.AutoCAD.Geometry
         public static Vector3d ZAxis => new Vector3d(0, 0, 1);
 
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+
+        public Vector3d CrossProduct(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+
+        /// <summary>
+        /// The angle from this vector to the other, counter-clockwise about the reference vector,
+        /// from 0 up to 2π.
+        /// </summary>
+        public double GetAngleTo(Vector3d vector, Vector3d referenceVector)
+        {
+            Vector3d cross = CrossProduct(vector);
+            double sine = cross.Length * Math.Sign(cross.X * referenceVector.X + cross.Y * referenceVector.Y + cross.Z * referenceVector.Z);
+            return (Math.Atan2(sine, X * vector.X + Y * vector.Y + Z * vector.Z) + 2 * Math.PI) % (2 * Math.PI);
+        }
 
         public Vector3d TransformBy(Matrix3d m)
         {
@@ -133,6 +155,19 @@ namespace Autodesk.AutoCAD.Geometry
                 * Displacement(new Vector3d(-center.X, -center.Y, -center.Z));
         }
 
+        /// <summary>
+        /// From the coordinate system of a plane through the origin with this normal (its X axis
+        /// by the arbitrary axis rule) to the world.
+        /// </summary>
+        public static Matrix3d PlaneToWorld(Vector3d normal)
+        {
+            Vector3d z = new Vector3d(normal.X / normal.Length, normal.Y / normal.Length, normal.Z / normal.Length);
+            Vector3d x = (Math.Abs(z.X) < 1.0 / 64 && Math.Abs(z.Y) < 1.0 / 64 ? new Vector3d(0, 1, 0) : Vector3d.ZAxis).CrossProduct(z);
+            x = new Vector3d(x.X / x.Length, x.Y / x.Length, x.Z / x.Length);
+            Vector3d y = z.CrossProduct(x);
+            return new Matrix3d(new double[] { x.X, y.X, z.X, 0, x.Y, y.Y, z.Y, 0, x.Z, y.Z, z.Z, 0, 0, 0, 0, 1 });
+        }
+
         public static Matrix3d Scaling(Scale3d scale) => new Matrix3d(new double[] { scale.X, 0, 0, 0, 0, scale.Y, 0, 0, 0, 0, scale.Z, 0, 0, 0, 0, 1 });
 
         public static Matrix3d operator *(Matrix3d a, Matrix3d b)
@@ -189,7 +224,8 @@ namespace Autodesk.AutoCAD.Geometry
     }
 
     /// <summary>
-    /// A circular arc from StartAngle to EndAngle, counter-clockwise; a whole circle runs 0 to 2π.
+    /// A circular arc from StartAngle to EndAngle, both measured from the reference vector in the
+    /// arc's direction; a whole circle runs 0 to 2π.
     /// </summary>
     public class CircularArc2d : Curve2d
     {
@@ -203,15 +239,30 @@ namespace Autodesk.AutoCAD.Geometry
             Radius = radius;
             StartAngle = startAngle;
             EndAngle = endAngle;
+            ReferenceVector = referenceVector;
+            IsClockWise = isClockWise;
         }
 
         public Point2d Center { get; }
         public double Radius { get; }
         public double StartAngle { get; }
         public double EndAngle { get; }
+        public Vector2d ReferenceVector { get; }
+        public bool IsClockWise { get; }
+        public Point2d StartPoint => PointAt(StartAngle);
+        public Point2d EndPoint => PointAt(EndAngle);
 
-        internal override Curve2d TransformedBy(Matrix3d m) =>
-            new CircularArc2d(Center.TransformBy(m), Radius * m.XScale, StartAngle + m.XAngle, EndAngle + m.XAngle, new Vector2d(1, 0), false);
+        private Point2d PointAt(double angle)
+        {
+            double toPoint = ReferenceVector.Angle + (IsClockWise ? -angle : angle);
+            return new Point2d(Center.X + Radius * Math.Cos(toPoint), Center.Y + Radius * Math.Sin(toPoint));
+        }
+
+        internal override Curve2d TransformedBy(Matrix3d m)
+        {
+            double turn = ReferenceVector.Angle + m.XAngle;
+            return new CircularArc2d(Center.TransformBy(m), Radius * m.XScale, StartAngle, EndAngle, new Vector2d(Math.Cos(turn), Math.Sin(turn)), IsClockWise);
+        }
     }
 
     public class Curve2dCollection : Collection<Curve2d>
