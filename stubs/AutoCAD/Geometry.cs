@@ -80,6 +80,8 @@ namespace Autodesk.AutoCAD.Geometry
 
         public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
 
+        public Vector3d GetNormal() => new Vector3d(X / Length, Y / Length, Z / Length);
+
         public Vector3d CrossProduct(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
 
         /// <summary>
@@ -161,9 +163,8 @@ namespace Autodesk.AutoCAD.Geometry
         /// </summary>
         public static Matrix3d PlaneToWorld(Vector3d normal)
         {
-            Vector3d z = new Vector3d(normal.X / normal.Length, normal.Y / normal.Length, normal.Z / normal.Length);
-            Vector3d x = (Math.Abs(z.X) < 1.0 / 64 && Math.Abs(z.Y) < 1.0 / 64 ? new Vector3d(0, 1, 0) : Vector3d.ZAxis).CrossProduct(z);
-            x = new Vector3d(x.X / x.Length, x.Y / x.Length, x.Z / x.Length);
+            Vector3d z = normal.GetNormal();
+            Vector3d x = (Math.Abs(z.X) < 1.0 / 64 && Math.Abs(z.Y) < 1.0 / 64 ? new Vector3d(0, 1, 0) : Vector3d.ZAxis).CrossProduct(z).GetNormal();
             Vector3d y = z.CrossProduct(x);
             return new Matrix3d(new double[] { x.X, y.X, z.X, 0, x.Y, y.Y, z.Y, 0, x.Z, y.Z, z.Z, 0, 0, 0, 0, 1 });
         }
