@@ -18,7 +18,7 @@ namespace DordaVel
             // GeoType 0 marks a point. Layer and TextContent are always sent as empty strings by
             // these builders.
             string geoBuf = point.ToJSON(new NSGeo.FileIO.SerializationOptions());
-            return new NSGeoMessage() { GeoType = 0, GeoBuf = geoBuf, Layer = "", TextContent = "" };
+            return new NSGeoMessage() { GeoType = (int)NSEnumCadGeoType.CADPOINT, GeoBuf = geoBuf, Layer = "", TextContent = "" };
         }
 
         /// <summary>
@@ -34,21 +34,21 @@ namespace DordaVel
             switch (curve)
             {
                 case LineCurve _:
-                    bottomType = 1;
+                    bottomType = (int)NSEnumCadGeoType.SINGLE_LINE;
                     break;
                 // The circle test must come before the plain ArcCurve case. Otherwise every
                 // ArcCurve, closed ones included, would be sent as code 3.
                 case ArcCurve c when c.IsCircle():
-                    bottomType = 2;
+                    bottomType = (int)NSEnumCadGeoType.CIRCLE;
                     break;
                 case ArcCurve _:
-                    bottomType = 3;
+                    bottomType = (int)NSEnumCadGeoType.ARC_LINE;
                     break;
                 // Both polycurves and polylines share code 4, so the receiver cannot tell them
                 // apart by type alone.
                 case PolyCurve _:
                 case PolylineCurve _:
-                    bottomType = 4;
+                    bottomType = (int)NSEnumCadGeoType.PLINE;
                     break;
                 default:
                     // Any other curve subtype is still serialized but tagged 10086, which no
@@ -70,7 +70,7 @@ namespace DordaVel
         {
             string geoBuf = text.ToJSON(new NSGeo.FileIO.SerializationOptions());
             // GeoType 5 marks text.
-            return new NSGeoMessage() { GeoType = 5, GeoBuf = geoBuf, Layer = "", TextContent = "" };
+            return new NSGeoMessage() { GeoType = (int)NSEnumCadGeoType.TEXT, GeoBuf = geoBuf, Layer = "", TextContent = "" };
         }
 
         /// <summary>

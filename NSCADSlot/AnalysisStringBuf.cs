@@ -20,20 +20,20 @@ namespace NSCADSlot
             Entity entity;
             switch (geoMessage.GeoType)
             {
-                case 0:
+                case (int)DordaVel.NSEnumCadGeoType.CADPOINT:
                     NSGeo.Geometry.Point point = (NSGeo.Geometry.Point)DordaVel.Proto_To_NSObj.CadToNSGeo(geoMessage);
                     entity = TransToCadObj(point);
                     break;
-                case 1:
+                case (int)DordaVel.NSEnumCadGeoType.SINGLE_LINE:
                     NSGeo.Geometry.LineCurve lineCurve = (NSGeo.Geometry.LineCurve)DordaVel.Proto_To_NSObj.CadToNSGeo(geoMessage);
                     entity = TransToCadObj(lineCurve);
                     break;
-                case 2:
-                case 3:
+                case (int)DordaVel.NSEnumCadGeoType.CIRCLE:
+                case (int)DordaVel.NSEnumCadGeoType.ARC_LINE:
                     NSGeo.Geometry.ArcCurve arcCurve = (NSGeo.Geometry.ArcCurve)DordaVel.Proto_To_NSObj.CadToNSGeo(geoMessage);
                     entity = TransToCadObj(arcCurve);
                     break;
-                case 4:
+                case (int)DordaVel.NSEnumCadGeoType.PLINE:
                     // The message is first read as a straight-segment polyline. If the conversion
                     // or the cast throws, it is read again as a poly curve that may hold arcs.
                     try
@@ -50,8 +50,8 @@ namespace NSCADSlot
                         entity = TransToCadObj(polycurve);
                     }
                     break;
-                case 5:
-                case 6:
+                case (int)DordaVel.NSEnumCadGeoType.TEXT:
+                case (int)DordaVel.NSEnumCadGeoType.MTEXT:
                     NSGeo.Geometry.TextEntity text = (NSGeo.Geometry.TextEntity)DordaVel.Proto_To_NSObj.CadToNSGeo(geoMessage);
                     entity = TransToCadObj(text, geoMessage.GeoType);
                     break;
@@ -258,7 +258,7 @@ namespace NSCADSlot
         /// <returns></returns>
         private static Entity TransToCadObj(NSGeo.Geometry.TextEntity textEntity, int geotype)
         {
-            if (geotype == 5) //TextEntity
+            if (geotype == (int)DordaVel.NSEnumCadGeoType.TEXT) //TextEntity
             {
                 Autodesk.AutoCAD.DatabaseServices.DBText dBText = new DBText
                 {
@@ -638,7 +638,7 @@ namespace NSCADSlot
                         Entity enLine2 = null;
                         // Inner texts always go through the single-line DBText path, so they need
                         // the "Attachment" user string.
-                        enLine2 = TransToCadObj(nSTextEntity, 5);
+                        enLine2 = TransToCadObj(nSTextEntity, (int)DordaVel.NSEnumCadGeoType.TEXT);
                         newBlockTr.AppendEntity(enLine2);  //在块定义内添加对象
                         tran.AddNewlyCreatedDBObject(enLine2, true);  //添加对象到图形数据库
                     }

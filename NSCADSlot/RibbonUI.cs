@@ -124,7 +124,7 @@ namespace NSCADSlot
             panelSource.Items.Add(button2);
 
             //让Ribbon窗口激活
-            RibbonCtrl.ActiveTab = RibbonCtrl.FindTab("Evtanix.RibbonId1");
+            RibbonCtrl.ActiveTab = RibbonCtrl.FindTab(Id);
         }
         [CommandMethod("MyGroup", "EvtanixToolBar", "EvtanixToolBar", CommandFlags.Session)]
         public void EvtanixToolBar()
