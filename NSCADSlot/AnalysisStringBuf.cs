@@ -227,11 +227,8 @@ namespace NSCADSlot
         /// <returns></returns>
         private static Entity TransToCadObj(NSGeo.Geometry.PolylineCurve polyLineCurve)
         {
-            // The return value of TryGetPolyline is ignored. The vertices are copied into pts, but
-            // the loop reads from nsPolyline directly.
+            // The return value of TryGetPolyline is ignored.
             polyLineCurve.TryGetPolyline(out NSGeo.Geometry.Polyline nsPolyline);
-            var pts = new NSGeo.Geometry.Point3d[nsPolyline.Count];
-            nsPolyline.CopyTo(pts);
             Polyline cadPolyLine = new Autodesk.AutoCAD.DatabaseServices.Polyline(nsPolyline.Count);
             for (int i = 0; i < nsPolyline.Count; i++)
             {
@@ -273,8 +270,8 @@ namespace NSCADSlot
                     // Both the DBText and MText branches throw if the attachment string is missing
                     // or not an integer, because the catch blocks rethrow. A text without this key
                     // stops the whole conversion.
-                    string atttachment = textEntity.GetUserString("Attachment");
-                    var atType = (DordaVel.CadTextAttachmentType)Convert.ToInt32(atttachment);
+                    string attachment = textEntity.GetUserString("Attachment");
+                    var atType = (DordaVel.CadTextAttachmentType)Convert.ToInt32(attachment);
                     SetCadTextAttachment(dBText, atType);
 
                 }
@@ -507,8 +504,8 @@ namespace NSCADSlot
             // The hatch is evaluated while it is not yet in any database. Its layer and colour are
             // applied afterwards.
             cadFill.EvaluateHatch(true);
-            Entity transEnity = cadFill;
-            SetCadExtraData<DordaVel.NSCadHatch>(nSHatch, ref transEnity);
+            Entity transEntity = cadFill;
+            SetCadExtraData<DordaVel.NSCadHatch>(nSHatch, ref transEntity);
             return cadFill;
         }
 
@@ -570,7 +567,7 @@ namespace NSCADSlot
                         ed.WriteMessage("\n图中已存在相同名称的块参照,将在新定位中插入原图的同名块");
                         // An existing definition is reused as it stands; the incoming inner
                         // geometry is ignored.
-                        BlockReference br = new BlockReference(TransNSPoint3d(nSBlockRef.GetBlockPosition()), bt[blockName]);//插入已有定义,定义反映到本地
+                        BlockReference br = new BlockReference(point3d, bt[blockName]);//插入已有定义,定义反映到本地
                         BlockTableRecord currSpace = owner ?? tran.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                         br.Rotation = nSBlockRef.Rotation;
                         Entity transEntitySameBlock = br;
@@ -635,30 +632,28 @@ namespace NSCADSlot
                     }
                     foreach (var nSTextEntity in nSBlockRef.GetInnerText())
                     {
-                        Entity enLine2 = null;
                         // Inner texts always go through the single-line DBText path, so they need
                         // the "Attachment" user string.
-                        enLine2 = TransToCadObj(nSTextEntity, (int)DordaVel.NSEnumCadGeoType.TEXT);
-                        newBlockTr.AppendEntity(enLine2);  //在块定义内添加对象
-                        tran.AddNewlyCreatedDBObject(enLine2, true);  //添加对象到图形数据库
+                        Entity enText = TransToCadObj(nSTextEntity, (int)DordaVel.NSEnumCadGeoType.TEXT);
+                        newBlockTr.AppendEntity(enText);  //在块定义内添加对象
+                        tran.AddNewlyCreatedDBObject(enText, true);  //添加对象到图形数据库
                     }
                     foreach (var nSPoint in nSBlockRef.GetInnerPoints())
                     {
-                        Entity enLine3 = null;
-                        enLine3 = TransToCadObj(nSPoint);
-                        newBlockTr.AppendEntity(enLine3);  //在块定义内添加对象
-                        tran.AddNewlyCreatedDBObject(enLine3, true);  //添加对象到图形数据库
+                        Entity enPoint = TransToCadObj(nSPoint);
+                        newBlockTr.AppendEntity(enPoint);  //在块定义内添加对象
+                        tran.AddNewlyCreatedDBObject(enPoint, true);  //添加对象到图形数据库
                     }
                     foreach (var inNSBlockRef in nSBlockRef.GetNestedBlocks())
                     {
                         // Nested blocks recurse, each opening its own transaction on the same
                         // database while this one is still open. An existing nested name yields
                         // null here, as that reference has already been added into this block.
-                        Entity enLine4 = TransToCadObj(inNSBlockRef, newBlockTr);
-                        if (enLine4 != null)
+                        Entity enBlock = TransToCadObj(inNSBlockRef, newBlockTr);
+                        if (enBlock != null)
                         {
-                            newBlockTr.AppendEntity(enLine4);  //在块定义内添加对象
-                            tran.AddNewlyCreatedDBObject(enLine4, true);  //添加对象到图形数据库
+                            newBlockTr.AppendEntity(enBlock);  //在块定义内添加对象
+                            tran.AddNewlyCreatedDBObject(enBlock, true);  //添加对象到图形数据库
                         }
                     }
 
@@ -703,8 +698,7 @@ namespace NSCADSlot
         public static void SetCadExtraData<T>(T nSObject, ref Entity entity) where T : DordaVel.CustomClassWithUsersStrings
         {
             #region 图层
-            string layer = string.Empty;
-            layer = nSObject.GetUserString("Layer");
+            string layer = nSObject.GetUserString("Layer");
             // An empty or missing layer falls back to layer "0". A named layer is created first if
             // absent, because assigning a layer that does not exist throws.
             if (layer != null && layer != "")
@@ -719,13 +713,12 @@ namespace NSCADSlot
             #endregion 图层
 
             #region ColorIndex
-            string SetColorIndex = string.Empty;
-            SetColorIndex = nSObject.GetUserString("ColorIndex");
-            if (SetColorIndex != null && SetColorIndex != "")
+            string colorIndexStr = nSObject.GetUserString("ColorIndex");
+            if (colorIndexStr != null && colorIndexStr != "")
             {
                 try
                 {
-                    int colorIndex = Convert.ToInt32(SetColorIndex);
+                    int colorIndex = Convert.ToInt32(colorIndexStr);
                     // Index values 0 through 256 are accepted; in AutoCAD, 0 means ByBlock and 256
                     // means ByLayer. Unparsable or out-of-range values are silently ignored.
                     if (0 <= colorIndex && colorIndex <= 256)
@@ -741,12 +734,12 @@ namespace NSCADSlot
 
             // EntityColor is a JSON-serialised System.Drawing.Color. When present and readable, it
             // overrides the ColorIndex set above.
-            string EntityColor = nSObject.GetUserString("EntityColor");
-            if (EntityColor != null && EntityColor != "")
+            string entityColor = nSObject.GetUserString("EntityColor");
+            if (entityColor != null && entityColor != "")
             {
                 try
                 {
-                    var rhinoColor = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Drawing.Color>(EntityColor);
+                    var rhinoColor = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Drawing.Color>(entityColor);
                     Autodesk.AutoCAD.Colors.Color color = Autodesk.AutoCAD.Colors.Color.FromRgb(rhinoColor.R, rhinoColor.G, rhinoColor.B);
                     entity.Color = color;
                 }
@@ -758,15 +751,14 @@ namespace NSCADSlot
             #endregion color
 
             #region lineType
-            string SetLinetype = string.Empty;
-            SetLinetype = nSObject.GetUserString("LineType");
-            if (SetLinetype != null && SetLinetype != "")
+            string linetype = nSObject.GetUserString("LineType");
+            if (linetype != null && linetype != "")
             {
                 try
                 {
                     // A line type name that is not loaded in the drawing throws, and the catch
                     // leaves the current line type unchanged.
-                    entity.Linetype = SetLinetype;
+                    entity.Linetype = linetype;
                 }
                 catch
                 {
@@ -776,13 +768,12 @@ namespace NSCADSlot
 
             #region lineweight
 
-            string SetLineWeight = string.Empty;
-            SetLineWeight = nSObject.GetUserString("LineWeight");
-            if (SetLineWeight != null && SetLineWeight != "")
+            string lineWeight = nSObject.GetUserString("LineWeight");
+            if (lineWeight != null && lineWeight != "")
             {
                 try
                 {
-                    entity.LineWeight = (LineWeight)Enum.Parse(typeof(LineWeight), SetLineWeight);
+                    entity.LineWeight = (LineWeight)Enum.Parse(typeof(LineWeight), lineWeight);
                 }
                 catch
                 {
@@ -799,8 +790,7 @@ namespace NSCADSlot
         public static void SetCadExtraData(NSGeo.Geometry.GeometryBase nSGeometry, ref Entity entity)
         {
             #region 图层
-            string layer = string.Empty;
-            layer = nSGeometry.GetUserStrings().Get("Layer");
+            string layer = nSGeometry.GetUserStrings().Get("Layer");
             if (layer != null && layer != "")
             {
                 CheckIfLayerExist(layer);
@@ -814,13 +804,12 @@ namespace NSCADSlot
 
             #region ColorIndex
 
-            string SetColorIndex = string.Empty;
-            SetColorIndex = nSGeometry.GetUserString("ColorIndex");
-            if (SetColorIndex != null && SetColorIndex != "")
+            string colorIndexStr = nSGeometry.GetUserString("ColorIndex");
+            if (colorIndexStr != null && colorIndexStr != "")
             {
                 try
                 {
-                    int colorIndex = Convert.ToInt32(SetColorIndex);
+                    int colorIndex = Convert.ToInt32(colorIndexStr);
                     if (0 <= colorIndex && colorIndex <= 256)
                         entity.ColorIndex = colorIndex;
                 }
@@ -832,12 +821,12 @@ namespace NSCADSlot
 
             #region color
 
-            string EntityColor = nSGeometry.GetUserString("EntityColor");
-            if (EntityColor != null && EntityColor != "")
+            string entityColor = nSGeometry.GetUserString("EntityColor");
+            if (entityColor != null && entityColor != "")
             {
                 try
                 {
-                    var rhinoColor = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Drawing.Color>(EntityColor);
+                    var rhinoColor = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Drawing.Color>(entityColor);
                     Autodesk.AutoCAD.Colors.Color color = Autodesk.AutoCAD.Colors.Color.FromRgb(rhinoColor.R, rhinoColor.G, rhinoColor.B);
                     entity.Color = color;
                 }
@@ -868,13 +857,12 @@ namespace NSCADSlot
 
             #region linetype
 
-            string SetLinetype = string.Empty;
-            SetLinetype = nSGeometry.GetUserStrings().Get("LineType");
-            if (SetLinetype != null && SetLinetype != "")
+            string linetype = nSGeometry.GetUserStrings().Get("LineType");
+            if (linetype != null && linetype != "")
             {
                 try
                 {
-                    entity.Linetype = SetLinetype;
+                    entity.Linetype = linetype;
                 }
                 catch (Exception)
                 {
@@ -883,13 +871,12 @@ namespace NSCADSlot
             #endregion linetype
 
             #region lineweight
-            string SetLineWeight = string.Empty;
-            SetLineWeight = nSGeometry.GetUserStrings().Get("LineWeight");
-            if (SetLineWeight != null && SetLineWeight != "")
+            string lineWeight = nSGeometry.GetUserStrings().Get("LineWeight");
+            if (lineWeight != null && lineWeight != "")
             {
                 try
                 {
-                    entity.LineWeight = (LineWeight)Enum.Parse(typeof(LineWeight), SetLineWeight);
+                    entity.LineWeight = (LineWeight)Enum.Parse(typeof(LineWeight), lineWeight);
                 }
                 catch
                 {
@@ -921,7 +908,7 @@ namespace NSCADSlot
                     LayerTableRecord acLayerTblRec = new LayerTableRecord();
                     acLayerTblRec.Name = layer;
                     lt.UpgradeOpen();
-                    ObjectId acLayerTblRecID = lt.Add(acLayerTblRec);
+                    lt.Add(acLayerTblRec);
                     tran.AddNewlyCreatedDBObject(acLayerTblRec, true);
                     ed.WriteMessage("未找到" + layer + "图层，gama已新建该图层");
                 }

@@ -14,8 +14,8 @@ namespace NSCADSlot
 {
     public static class EvtanixConnecter
     {
-        static ManualResetEvent evenCadCmdWorking = new ManualResetEvent(false);
-        static string currentExcuteCommand = "Nothing";
+        static ManualResetEvent eventCadCmdWorking = new ManualResetEvent(false);
+        static string currentExecuteCommand = "Nothing";
         // The window is held apart, so that this class loads where WPF can't (Mono).
         internal static class SettingWindowHolder { internal static SettingWindow settingWindow=null; }
         // newly added for version 2.2.12.18, a singleton object for NSCommonMessageService ，it is to be registered as a singleton to the server
@@ -110,11 +110,11 @@ namespace NSCADSlot
                 return;
             }
 
-            currentExcuteCommand = requests[0].RequestValue;
+            currentExecuteCommand = requests[0].RequestValue;
 
-            var docMan = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.CurrentDocument;
-            var cmdInProcedss = docMan.CommandInProgress;
-            if (cmdInProcedss != "")
+            var currentDoc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.CurrentDocument;
+            var cmdInProcess = currentDoc.CommandInProgress;
+            if (cmdInProcess != "")
             {
                 return;
             }
@@ -130,14 +130,14 @@ namespace NSCADSlot
             _editor.Document.CommandFailed += Document_CommandEnded;
             //发送命令,注意这里是GAMA客户端给发过来的，如果直接用Editor.Command这种方法的话，GAMA会卡死的
             // use the command prompt string to protect current command
-            _editor.Document.SendStringToExecute(currentExcuteCommand+"\n", true, false, false);
+            _editor.Document.SendStringToExecute(currentExecuteCommand+"\n", true, false, false);
 
             //等待命令结束
             while (true)
             {
-                if (evenCadCmdWorking.WaitOne(1000))
+                if (eventCadCmdWorking.WaitOne(1000))
                 {
-                    evenCadCmdWorking.Reset();
+                    eventCadCmdWorking.Reset();
                     return;
                 }
             }
@@ -146,19 +146,19 @@ namespace NSCADSlot
         private static void Document_CommandWillStart(object sender, CommandEventArgs e)
         {
             ((Document)sender).CommandWillStart -= Document_CommandWillStart;
-            currentExcuteCommand = e.GlobalCommandName;
+            currentExecuteCommand = e.GlobalCommandName;
         }
 
         private static void Document_CommandEnded(object sender, CommandEventArgs e)
         {
 
-            if (e.GlobalCommandName.Equals(currentExcuteCommand, StringComparison.OrdinalIgnoreCase))
+            if (e.GlobalCommandName.Equals(currentExecuteCommand, StringComparison.OrdinalIgnoreCase))
             {
                 ((Document)sender).CommandEnded -= Document_CommandEnded;
                 ((Document)sender).CommandCancelled -= Document_CommandEnded;
                 ((Document)sender).CommandFailed -= Document_CommandEnded;
-                evenCadCmdWorking.Set();
-                currentExcuteCommand = "Nothing";
+                eventCadCmdWorking.Set();
+                currentExecuteCommand = "Nothing";
             }
         }
 
@@ -174,9 +174,9 @@ namespace NSCADSlot
                 settingWindow.BringIntoView();
                 return;
             }
-            SettingWindowViewModel windowWithViewModel = new SettingWindowViewModel();
+            SettingWindowViewModel viewModel = new SettingWindowViewModel();
             settingWindow = new SettingWindow();
-            settingWindow.DataContext = windowWithViewModel;
+            settingWindow.DataContext = viewModel;
             settingWindow.Closed += (_, _) => { settingWindow = null; };
             settingWindow.Show();
         }

@@ -61,8 +61,8 @@ namespace NSCADSlot
 
                     break;
                 case "AcDbCircle":
-                    var DBArc = (Circle)cadObj;
-                    var commonCircle = TransToNSCommonObj(DBArc);
+                    var DBCircle = (Circle)cadObj;
+                    var commonCircle = TransToNSCommonObj(DBCircle);
                     commonCircle.Transform(originTransform);
                     geoMsg = DordaVel.NSObj_To_Proto.NSCurve2Proto(commonCircle);
                     break;
@@ -81,7 +81,7 @@ namespace NSCADSlot
                 // An old-style 2D polyline is first rebuilt as a lightweight Polyline so it can
                 // reuse the Polyline conversion.
                 case "AcDb2dPolyline":
-                    Polyline polyline = TransPolylin2d((Polyline2d)cadObj);
+                    Polyline polyline = TransPolyline2d((Polyline2d)cadObj);
                     var is2dPolyline = TransToNSCommonObj(polyline);
                     is2dPolyline.Transform(originTransform);
                     geoMsg = DordaVel.NSObj_To_Proto.NSCurve2Proto(is2dPolyline);
@@ -223,7 +223,7 @@ namespace NSCADSlot
         /// dropped) and bulges in traversal order, along with the layer, colour, linetype, weight
         /// and closed flag. The transaction is only used to open the vertices for reading.
         /// </summary>
-        private static Polyline TransPolylin2d(Polyline2d cadObj)
+        private static Polyline TransPolyline2d(Polyline2d cadObj)
         {
             var polyline = new Polyline();
             using (var t = cadObj.Database.TransactionManager.StartTransaction())
@@ -305,7 +305,6 @@ namespace NSCADSlot
                             // The definition's text is not added; attribute values come from the
                             // AttributeReference loop above.
                             case AttributeDefinition attr:
-                                var ct = attr.TextString;
                                 break;
 
                             case DBText text:
@@ -325,8 +324,7 @@ namespace NSCADSlot
                                 break;
                            
                             case Arc arc:
-                                var DBArc_ = (Arc)arc;
-                                var commonArc = TransToNSCommonObj(DBArc_);
+                                var commonArc = TransToNSCommonObj(arc);
                                 commonArc.Transform(originTransform);
                                 cadblock.AddToBlock(commonArc);
                                 break;
@@ -367,8 +365,7 @@ namespace NSCADSlot
                 br.Explode(entities);
                 foreach (var ent in entities)
                 {
-                    Entity e = ent as Entity;
-                    yield return e;
+                    yield return ent as Entity;
                 }
             }
             else
@@ -463,10 +460,8 @@ namespace NSCADSlot
             // A circle becomes a full ArcCurve. Its normal is not carried, so the circle lies in
             // the default plane through its centre.
             var circleModel = new NSGeo.Geometry.Circle(point, circle.Radius);
-            var _ArcCurve = new NSGeo.Geometry.ArcCurve(circleModel);
-            var _Arc = (NSGeo.Geometry.Curve)SaveUserString(circle, _ArcCurve);
-
-            return _Arc;
+            var arcCurve = new NSGeo.Geometry.ArcCurve(circleModel);
+            return (NSGeo.Geometry.Curve)SaveUserString(circle, arcCurve);
         }
 
         public static NSGeo.Geometry.Curve TransToNSCommonObj(Autodesk.AutoCAD.DatabaseServices.Arc arc)
@@ -475,14 +470,14 @@ namespace NSCADSlot
 
             // The arc keeps the CAD normal as its plane normal, and StartAngle is given in that
             // plane, so arcs that are not in the XY plane keep their orientation.
-            NSGeo.Geometry.Curve _ArcCurve = new NSGeo.Geometry.ArcCurve(new NSGeo.Geometry.Arc(center, arc.Radius, arc.TotalAngle)
+            NSGeo.Geometry.Curve arcCurve = new NSGeo.Geometry.ArcCurve(new NSGeo.Geometry.Arc(center, arc.Radius, arc.TotalAngle)
             {
                 Plane = new Plane(center, new Vector3d(new Point3d(arc.Normal.X, arc.Normal.Y, arc.Normal.Z))),
                 StartAngle = arc.StartAngle,
                 Angle = arc.TotalAngle
             });
-            _ArcCurve = SaveUserString(arc, _ArcCurve) as NSGeo.Geometry.Curve;
-            return _ArcCurve;
+            arcCurve = SaveUserString(arc, arcCurve) as NSGeo.Geometry.Curve;
+            return arcCurve;
         }
 
         /// <summary>
@@ -494,17 +489,7 @@ namespace NSCADSlot
         {
             int count = pl.NumberOfVertices;
             bool hasBulge = false;
-            List<Point3d> pts = new List<Point3d>();
             List<NSGeo.Geometry.Curve> segments = new List<NSGeo.Geometry.Curve>();
-            for (int i = 0; i < count; i++)
-            {
-                Point3d point = TransCadPoint(pl.GetPoint3dAt(i));
-                pts.Add(point);
-            }
-            if (pl.Closed)
-            {
-                pts.Add(TransCadPoint(pl.GetPoint3dAt(0)));
-            }
             for (int i = 0; i < count; i++)
             {
 
@@ -520,19 +505,19 @@ namespace NSCADSlot
                 else if (polylineSegment == SegmentType.Arc)
                 {
                     hasBulge = true;
-                    var arc = pl.GetBulgeAt(i);
+                    var bulge = pl.GetBulgeAt(i);
                     // The arc's end points are read from the segment, so the bulge is used only to
                     // find the centre and tangent.
                     var ArcSegment = pl.GetArcSegmentAt(i);
                     Point3d startPoint = new Point3d(ArcSegment.StartPoint.X, ArcSegment.StartPoint.Y, ArcSegment.StartPoint.Z);
                     Point3d endPoint = new Point3d(ArcSegment.EndPoint.X, ArcSegment.EndPoint.Y, ArcSegment.EndPoint.Z);
-                    var bulgeCenter = GetPolylineBugleCenter(startPoint, endPoint, arc);
+                    var bulgeCenter = GetPolylineBulgeCenter(startPoint, endPoint, bulge);
                     // Gives the tangent at the start point: the radius vector (start - centre)
                     // turned 90 degrees to the left, and flipped when the bulge is negative. For
                     // example, start (0,0) and centre (1,0) give radius (-1,0) and tangent (0,-1),
                     // which is counter-clockwise for a positive bulge. Arc(start, tangent, end)
                     // needs this direction to choose the correct side of the chord.
-                    var dir = (arc / Math.Abs(arc)) * new Vector3d(-(startPoint - bulgeCenter).Y, (startPoint - bulgeCenter).X, 0);
+                    var dir = (bulge / Math.Abs(bulge)) * new Vector3d(-(startPoint - bulgeCenter).Y, (startPoint - bulgeCenter).X, 0);
                     var thisArc = new NSGeo.Geometry.Arc(startPoint, dir, endPoint);
                     segments.Add(new NSGeo.Geometry.ArcCurve(thisArc));
                 }
@@ -541,28 +526,27 @@ namespace NSCADSlot
 
                 }
             }
-            var OutputCurves = new List<NSGeo.Geometry.Curve>();
-            NSGeo.Geometry.PolyCurve _polyLine;
+            NSGeo.Geometry.PolyCurve polyCurve;
             if (hasBulge)
             {
-                _polyLine = new NSGeo.Geometry.PolyCurve();
+                polyCurve = new NSGeo.Geometry.PolyCurve();
                 for (int i = 0; i < segments.Count; i++)
                 {
-                    _polyLine.AppendSegment(segments[i]);
+                    polyCurve.AppendSegment(segments[i]);
                 }
             }
             else
             {
-                _polyLine = new NSGeo.Geometry.PolyCurve();
+                polyCurve = new NSGeo.Geometry.PolyCurve();
                 for (int i = 0; i < segments.Count; i++)
                 {
-                    _polyLine.AppendSegment(segments[i]);
+                    polyCurve.AppendSegment(segments[i]);
                 }
             }
-            _polyLine = SaveUserString(pl, _polyLine) as NSGeo.Geometry.PolyCurve;
-            return _polyLine;
+            polyCurve = SaveUserString(pl, polyCurve) as NSGeo.Geometry.PolyCurve;
+            return polyCurve;
         }
-        private static NSGeo.Geometry.Point3d GetPolylineBugleCenter(NSGeo.Geometry.Point3d startPoint, NSGeo.Geometry.Point3d endPoint, double thisBulge)
+        private static NSGeo.Geometry.Point3d GetPolylineBulgeCenter(NSGeo.Geometry.Point3d startPoint, NSGeo.Geometry.Point3d endPoint, double thisBulge)
         {
             var t = 1 / thisBulge - thisBulge;
             double t2 = 0.5 * t;
@@ -697,19 +681,15 @@ namespace NSCADSlot
             switch (cadObj)
             {
                 case Line line:
-                    line = cadObj as Line;
                     curve = TransToNSCommonObj(line);
                     break;
                 case Circle circle:
-                    circle = cadObj as Circle;
                     curve = TransToNSCommonObj(circle);
                     break;
                 case Arc arc:
-                    arc = cadObj as Arc;
                     curve = TransToNSCommonObj(arc);
                     break;
                 case Polyline polyline:
-                    polyline = cadObj as Polyline;
                     curve = TransToNSCommonObj(polyline);
                     break;
                 default:

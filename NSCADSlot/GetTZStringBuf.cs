@@ -32,21 +32,20 @@ namespace NSCADSlot
             {
                 case "TDbSpace":
                     IDictionary<string, object> roomProperties = GetOPMProperties(acObjId);
-                    roomProperties = GetOPMProperties(acObjId);
                     // The room name is required, because it is dereferenced when the room is
                     // built.
                     roomProperties.TryGetValue("房间名称", out object roomName);
                     roomProperties.TryGetValue("建筑面积",out object area);
                     var ent = obj as Entity;
-                    DBObjectCollection _Box = new DBObjectCollection();
-                    // Explode puts new in-memory objects into _Box and leaves the database
+                    DBObjectCollection roomPieces = new DBObjectCollection();
+                    // Explode puts new in-memory objects into roomPieces and leaves the database
                     // unchanged. Only the polylines among them become room boundary curves; all
                     // are disposed once read.
-                    ent.Explode(_Box);
+                    ent.Explode(roomPieces);
 
                     List<NSGeo.Geometry.Curve> nscurves= new List<NSGeo.Geometry.Curve>();
-                    using (_Box)
-                    foreach (var item in _Box)
+                    using (roomPieces)
+                    foreach (var item in roomPieces)
                     using (item)
                     {
                         switch (item.GetRXClass().Name)
@@ -79,8 +78,8 @@ namespace NSCADSlot
                     nscadWallCurve.Transform(originTransform);
                     wallproperties.TryGetValue("墙体体积",out object vol);
                     wallproperties.TryGetValue("洞的体积", out object holevol);
-                    wallproperties.TryGetValue("墙高", out object wallHeigh);
-                    wallproperties.TryGetValue("总宽", out object thickNess);
+                    wallproperties.TryGetValue("墙高", out object wallHeight);
+                    wallproperties.TryGetValue("总宽", out object thickness);
                     wallproperties.TryGetValue("墙体材料", out object wallMaterial);
                     wallproperties.TryGetValue("左侧宽", out object leftWidth);
                     wallproperties.TryGetValue("右侧宽", out object rightWidth);
@@ -98,11 +97,11 @@ namespace NSCADSlot
                     catch { }
                     // Height and both side widths are unboxed as double, so they must exist and
                     // hold a double; any other boxed type throws InvalidCastException.
-                    nstzWall.SetHeight((double)wallHeigh);
+                    nstzWall.SetHeight((double)wallHeight);
 
                     // Thickness is rounded to a whole number with banker's rounding, e.g. 239.6
                     // gives 240 and 240.5 gives 240.
-                    nstzWall.SetThickness(Math.Round((double)thickNess, 0));
+                    nstzWall.SetThickness(Math.Round((double)thickness, 0));
 
                     nstzWall.RightWidth = (double)rightWidth;
                     nstzWall.LeftWidth = (double)leftWidth;
@@ -123,11 +122,11 @@ namespace NSCADSlot
                     windowproperties.TryGetValue("类别", out object otype);
                     windowproperties.TryGetValue("窗台高", out object windowHead);
                     windowproperties.TryGetValue("门槛高", out object doorHead);
-                    windowproperties.TryGetValue("洞口面积", out object windoSarea);
+                    windowproperties.TryGetValue("洞口面积", out object windowArea);
                     windowproperties.TryGetValue("洞口周长", out object wPerimeter);
                     windowproperties.TryGetValue("高度", out object wHeight);
                     windowproperties.TryGetValue("厚度", out object wThickness);
-                    windowproperties.TryGetValue("底高", out object wButtonHeight);
+                    windowproperties.TryGetValue("底高", out object wBottomHeight);
                     // A category ending in 门 makes a door, and anything else makes a window. The
                     // category property must be present.
                     if (otype.ToString().EndsWith("门"))

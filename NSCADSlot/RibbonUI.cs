@@ -28,9 +28,8 @@ namespace NSCADSlot
 
         public void Execute(object parameter)
         {
-            if (parameter is RibbonButton)
+            if (parameter is RibbonButton item)
             {
-                RibbonButton item = (RibbonButton)parameter;
                 Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
                 if (doc != null && item.CommandParameter != null)
                 {
@@ -174,7 +173,6 @@ namespace NSCADSlot
             {
                 AcadApplication ap = (AcadApplication)Autodesk.AutoCAD.ApplicationServices.Application.AcadApplication;
                 if (ap == null) return;
-                AcadMenuGroups groups = ap.MenuGroups;
                 if (ap.MenuGroups == null || ap.MenuGroups.Item(0) == null) return;
                 AcadMenuGroups grps = ap.MenuGroups;
 
@@ -182,7 +180,7 @@ namespace NSCADSlot
                 // Counts the groups up to the one named amacad, ignoring case. The EVTANIX menu goes
                 // into the group just before it, or into the last counted group when no such name
                 // exists.
-                foreach (AcadMenuGroup grp in (IAcadMenuGroups)grps)
+                foreach (AcadMenuGroup grp in grps)
                 {
                     if (grp != null)
                     {
@@ -196,7 +194,7 @@ namespace NSCADSlot
                 foreach (AcadPopupMenu menu in ap.MenuGroups.Item(count - 1).Menus) if (menu.Name == "EVTANIX") return;
                 AcadPopupMenu env_popup = ap.MenuGroups.Item(count - 1).Menus.Add("EVTANIX");
 
-                int env = ap.MenuBar.Count;
+                int menuBarCount = ap.MenuBar.Count;
                 // Count + 1 appends each item after the current last entry.
                 env_popup.AddMenuItem(env_popup.Count + 1, "启动Gama", "StartEvtanix ");
                 env_popup.AddMenuItem(env_popup.Count + 1, "关闭Gama", "ShutDownEvtanix ");
@@ -205,7 +203,7 @@ namespace NSCADSlot
                 env_popup.AddSeparator(env_popup.Count + 1);
                 // An index one past the current count puts the EVTANIX menu at the end of the menu
                 // bar.
-                env_popup.InsertInMenuBar(env + 1);
+                env_popup.InsertInMenuBar(menuBarCount + 1);
             }
             catch (System.Exception ex)
             {

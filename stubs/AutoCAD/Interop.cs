@@ -43,11 +43,7 @@ namespace Autodesk.AutoCAD.Interop
         public AcadMenuBar MenuBar { get; } = new AcadMenuBar();
     }
 
-    public interface IAcadMenuGroups : IEnumerable
-    {
-    }
-
-    public class AcadMenuGroups : IAcadMenuGroups
+    public class AcadMenuGroups : IEnumerable
     {
         private readonly List<AcadMenuGroup> groups = new List<AcadMenuGroup> { new AcadMenuGroup("ACAD") };
 
