@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace DordaVel
 {
     /// <summary>
-    /// Creates a  object with the given inputs and fields.
+    /// Base of the objects that carry user strings.
     /// </summary>
     [Serializable]
     [JsonObject]

@@ -10,7 +10,7 @@ using System.Runtime.Serialization;
 namespace DordaVel
 {
     /// <summary>
-    /// Creates a  object with the given inputs and fields.
+    /// Creates a NSCadBlockRef object with the given inputs and fields.
     /// </summary>
     [Serializable]
     [JsonObject]
@@ -24,8 +24,7 @@ namespace DordaVel
         [JsonConstructor]
         public NSCadBlockRef(string name)
         {
-            var blockName = name;
-            BlockName = blockName;
+            BlockName = name;
             Position = new Point3d(0, 0, 0);
             InnerPts = new List<Point>();
             InnerTexts = new List<TextEntity>();
@@ -255,18 +254,18 @@ namespace DordaVel
                 for (int i = 0; i < nestedBlocks.Count; i++)
                 {
                     var nestedBlock = nestedBlocks[i];
-                    DeseriliazeInnerCurves(ref nestedBlock);
+                    DeserializeInnerCurves(ref nestedBlock);
                     nestedBlocks[i] = nestedBlock;
                     if (nestedBlock.NestedBlocks != null) nestedBlocks.AddRange(nestedBlock.NestedBlocks);
                 }
             }
 
             // The outer block's curves are rebuilt last, after its direct children.
-            DeseriliazeInnerCurves(ref block);
+            DeserializeInnerCurves(ref block);
             return block;
         }
 
-        private static void DeseriliazeInnerCurves(ref NSCadBlockRef block)
+        private static void DeserializeInnerCurves(ref NSCadBlockRef block)
         {
             // This throws if InnerCurves is null, for example when JSON holds an explicit null.
             for (int i = 0; i < block.InnerCurves.Count; i++)

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 namespace DordaVel
 {
     /// <summary>
-    /// Creates a  object with the given inputs and fields.
+    /// Creates a NSCadHatch object with the given inputs and fields.
     /// </summary>
     [Serializable]
     [JsonObject]
@@ -85,21 +85,21 @@ namespace DordaVel
         public static NSCadHatch DeSerializeNSCadHatch(string geoBuf)
         {
             // The Breps in the JSON are kept as loaded. Only the edge curves are rebuilt below.
-            var block = JsonConvert.DeserializeObject<NSCadHatch>(geoBuf);
+            var hatch = JsonConvert.DeserializeObject<NSCadHatch>(geoBuf);
 
-            DeseriliazeInnerCurves(ref block);
-            return block;
+            DeserializeInnerCurves(ref hatch);
+            return hatch;
         }
 
-        private static void DeseriliazeInnerCurves(ref NSCadHatch block)
+        private static void DeserializeInnerCurves(ref NSCadHatch hatch)
         {
             // Each edge is round-tripped through its geometry JSON so the list holds freshly built
             // curves. A result that is not a Curve becomes null.
-            for (int i = 0; i < block.HatchEdge.Count; i++)
+            for (int i = 0; i < hatch.HatchEdge.Count; i++)
             {
                 var duplicate = CommonObject
-                    .FromJSON(JsonConvert.DeserializeObject<Dictionary<string, string>>(block.HatchEdge[i].ToJSON(new SerializationOptions())));
-                block.HatchEdge[i] = duplicate as Curve;
+                    .FromJSON(JsonConvert.DeserializeObject<Dictionary<string, string>>(hatch.HatchEdge[i].ToJSON(new SerializationOptions())));
+                hatch.HatchEdge[i] = duplicate as Curve;
             }
         }
 

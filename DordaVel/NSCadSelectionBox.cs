@@ -5,7 +5,7 @@ using System;
 namespace DordaVel
 {
     /// <summary>
-    /// Creates a  object with the given inputs and fields.
+    /// Creates a NSCadSelectionBox object with the given inputs and fields.
     /// </summary>
     [Serializable]
     [JsonObject]

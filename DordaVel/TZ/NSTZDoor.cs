@@ -5,7 +5,7 @@ using System;
 namespace DordaVel.TZ
 {
     /// <summary>
-    /// Creates a  object with the given inputs and fields.
+    /// Creates a NSTZDoor object with the given inputs and fields.
     /// </summary>
     [Serializable]
     [JsonObject]
