@@ -61,7 +61,7 @@ namespace NSSynchronize
 		{
 			set
 			{
-				this.lANTargetIp = value;
+				this.lanTargetIp = value;
 			}
 		}
 
@@ -180,7 +180,7 @@ namespace NSSynchronize
 		/// Never assigned here, so the event name is Guid.Empty's string unless a subclass sets it.
 		/// </summary>
 		protected System.Guid sendEventMessage;
-		private IPAddress lANTargetIp;
+		private IPAddress lanTargetIp;
 		#endregion
 
 	}

@@ -12,8 +12,7 @@ namespace NSSynchronize
 
         protected override void CreateNewService()
         {
-            IntPtr ptr = UnsafeNativeServerMethods.CreateAsyncCommonMessageService();
-            m_ObjectPtr = ptr;
+            m_ObjectPtr = UnsafeNativeServerMethods.CreateAsyncCommonMessageService();
         }
 
         protected override void DeleteService(IntPtr objectPtr)

@@ -133,13 +133,13 @@ namespace NSSynchronize
                 if (geoMessage.GeoType != 10086)//there's no evtanixClient
                     return false;
 
-                String geoBufData = geoMessage.TextContent;
+                String textContent = geoMessage.TextContent;
                 String windowTitle = geoMessage.Layer;
 
                 //this change is adapted to evtanix so that evtanix can search running or idle port
                 windowTitle =System.IO.Path.GetFileName(windowTitle);
 
-                currentInfo.SetValue(geoBufData,0);
+                currentInfo.SetValue(textContent,0);
                 currentInfo.SetValue(windowTitle,1);
                 return true;
             }

@@ -48,8 +48,7 @@ namespace NSSynchronize
         {
             get
             {
-                int iGeoType = UnsafeNativeMessageMethods.GetNSGeoM_GeoType(this.m_ObjectPtr);
-                return iGeoType;
+                return UnsafeNativeMessageMethods.GetNSGeoM_GeoType(this.m_ObjectPtr);
                 
             }
             set

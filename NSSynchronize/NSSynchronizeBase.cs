@@ -61,7 +61,7 @@ namespace NSSynchronize
             int iCurrentCount = (int)Marshal.PtrToStructure(currentPtr, typeof(int));
 
             //dereference from pointer stream, get current address of the unmanaged block
-            IntPtr ptrCurrent = (IntPtr)(objectPtr + Marshal.SizeOf(typeof(IntPtr)));
+            IntPtr ptrCurrent = objectPtr + Marshal.SizeOf(typeof(IntPtr));
             IntPtr messageptrs = (IntPtr)Marshal.PtrToStructure(ptrCurrent, typeof(IntPtr));
 
             List<T> multitemList = new List<T>();
@@ -72,7 +72,7 @@ namespace NSSynchronize
             {
                 // Items are read as a packed array of T, so T's marshalled size must match the
                 // native element size.
-                IntPtr currptr = (IntPtr)(messageptrs + i * Marshal.SizeOf(typeof(T)));
+                IntPtr currptr = messageptrs + i * Marshal.SizeOf(typeof(T));
                 T multitem = (T)Marshal.PtrToStructure(currptr, typeof(T));
                 multitemList.Add(multitem);
             }

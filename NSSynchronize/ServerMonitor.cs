@@ -30,11 +30,11 @@ namespace NSSynchronize
             try
             {
                 Marshal.Copy(structPtr, ptrPortInfoArr, 0, 2);
-                int m_iSize = (Int32)Marshal.PtrToStructure(ptrPortInfoArr[0], typeof(Int32));
+                int portCount = (Int32)Marshal.PtrToStructure(ptrPortInfoArr[0], typeof(Int32));
 
-                for (int i = 0; i < m_iSize; i++)
+                for (int i = 0; i < portCount; i++)
                 {
-                    IntPtr ptrCurrent = (IntPtr)(ptrPortInfoArr[1] + i * Marshal.SizeOf(typeof(PortPair)));
+                    IntPtr ptrCurrent = ptrPortInfoArr[1] + i * Marshal.SizeOf(typeof(PortPair));
                     PortPair portPair = (PortPair)Marshal.PtrToStructure(ptrCurrent, typeof(PortPair));
 
 

@@ -58,7 +58,7 @@ namespace NSSynchronize
         public static extern IntPtr CreateAsyncCommonMessageService();
 
         [DllImport("NSSynchronizeC.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void DestroyAsyncCommonMessageService(IntPtr objecPtr);
+        public static extern void DestroyAsyncCommonMessageService(IntPtr objectPtr);
         [DllImport("NSSynchronizeC.dll", CallingConvention = CallingConvention.Cdecl)]
         public static extern void RegisterAsynchronizeService(IntPtr servicePtr);
 
